@@ -1,0 +1,10 @@
+namespace EvsaVia.Views
+{
+    public enum PostRowType
+    {
+        Big,
+        Left,
+        Right,
+        Double,
+    }
+}

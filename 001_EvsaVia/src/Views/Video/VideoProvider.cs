@@ -1,0 +1,10 @@
+namespace EvsaVia.Views.Video
+{
+	public enum VideoProvider
+	{
+		None,
+		Youtube,
+		Dailymotion,
+		Vimeo,
+	}
+}

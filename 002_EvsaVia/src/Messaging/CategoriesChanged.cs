@@ -1,0 +1,6 @@
+namespace EvsaVia.Messaging
+{
+    public class CategoriesChanged
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using EvsaVia.Model;
+
+namespace EvsaVia.Messaging
+{
+    public class TweetsRefreshedNotification
+    {
+        public Tweet[] NewItems { get; set; }
+    }
+}
