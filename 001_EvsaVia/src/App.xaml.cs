@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
-using EvsaVia.Resources;
 using Microsoft.Phone.Shell;
 using Microsoft.Phone.Controls;
 using System.Diagnostics;
@@ -23,7 +22,7 @@ namespace EvsaVia
     {
         private FrameworkElement clientArea;
         private bool isAlive;
-        private NExtensions.Tuple<System.Uri, System.Uri> navigationLog;
+        private Tuple<System.Uri, System.Uri> navigationLog;
         private bool phoneApplicationInitialized = false;
         private Storyboard sbRefreshing;
 
@@ -218,7 +217,7 @@ namespace EvsaVia
         {
             // Captures the current page before it changes, since it is no longer available after
             // navigation.
-            navigationLog = NExtensions.Tuple.Create(((NavigationService)sender).CurrentSource, e.Uri);
+            navigationLog = Tuple.Create(((NavigationService)sender).CurrentSource, e.Uri);
         }
 
         private void RootFrame_Loaded(object sender, RoutedEventArgs e)

@@ -84,7 +84,7 @@ namespace EvsaVia
         public bool IsLightTheme
         {
             get { return isLightTheme; }
-            set { RaiseAndUpdateValueChangedProperty(ref isLightTheme, value, n => n.IsLightTheme); }
+            set { this.RaiseAndUpdateValueChangedProperty(ref isLightTheme, value, n => n.IsLightTheme); }
         }
 
         public bool IsOnline { get { return NetworkInterface.GetIsNetworkAvailable(); } }
@@ -97,7 +97,7 @@ namespace EvsaVia
             }
             set
             {
-                RaiseAndUpdateValueChangedProperty(ref navigationService, value, n => n.NavigationService);
+                this.RaiseAndUpdateValueChangedProperty(ref navigationService, value, n => n.NavigationService);
             }
         }
 
@@ -107,7 +107,7 @@ namespace EvsaVia
         {
             get
             {
-                return LoadState<Model.RssStore>(_ => _.RssStore);
+                return this.LoadState(_ => _.RssStore);
             }
             set
             {
@@ -117,20 +117,20 @@ namespace EvsaVia
                 {
                     // The store is saved before the download manager starts, so the manager and
                     // this getter see the same instance.
-                    SaveState(_ => _.RssStore, value);
+                    this.SaveState(_ => _.RssStore, value);
                     if (value != null)
                         DownloadManager.Start(value);
                     else
                         DownloadManager.Stop();
                     OnItemStoreRead();
-                    RaisePropertyChanged(n => n.RssStore);
+                    this.RaisePropertyChanged(n => n.RssStore);
                     // A handler is added on every assignment of a non-null store, and none is ever
                     // removed from the previous store.
                     if (RssStore != null)
-                        RssStore.AddChangedHandler(_ => _.LastCheck, () => RaisePropertyChanged(n => n.HasLastCheck));
+                        RssStore.AddChangedHandler(_ => _.LastCheck, () => this.RaisePropertyChanged(n => n.HasLastCheck));
                     // HasLastCheck is raised even when the store becomes null, so bindings fall
                     // back to false.
-                    RaisePropertyChanged(n => n.HasLastCheck);
+                    this.RaisePropertyChanged(n => n.HasLastCheck);
                 }
             }
         }
@@ -144,7 +144,7 @@ namespace EvsaVia
         {
             get
             {
-                return LoadState<Model.TweetStore>(_ => _.TweetStore);
+                return this.LoadState(_ => _.TweetStore);
             }
             set
             {
@@ -152,10 +152,10 @@ namespace EvsaVia
                 // RssStore, never stops them on null.
                 if (TweetStore != value)
                 {
-                    SaveState(_ => _.TweetStore, value);
+                    this.SaveState(_ => _.TweetStore, value);
                     if (value != null)
                         DownloadManager.StartTweets(value);
-                    RaisePropertyChanged(n => n.TweetStore);
+                    this.RaisePropertyChanged(n => n.TweetStore);
                 }
             }
         }
@@ -344,7 +344,7 @@ namespace EvsaVia
 
         private void NetworkChange_NetworkAddressChanged(object sender, EventArgs e)
         {
-            RaisePropertyChanged(_ => _.IsOnline);
+            this.RaisePropertyChanged(_ => _.IsOnline);
             // Commands that depend on IsOnline re-query their can-execute state.
             CommandManager.InvalidateRequerySuggested();
         }

@@ -10,7 +10,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Controls;
 using System.Xml.Linq;
 using EvsaVia.ErrorMessaging;
 using EvsaVia.Model;

@@ -1,5 +1,3 @@
-using EvsaVia.Db;
-
 namespace EvsaVia
   {
   /// <summary>

@@ -25,16 +25,16 @@ namespace EvsaVia.Converters
                 case KeepDuration.None:
                     return Resx.Instance.KeepNone;
 
-                case KeepDuration.ThreeDays:
+                case KeepDuration.Days3:
                     return Resx.Instance.Keep3Days;
 
-                case KeepDuration.SevenDays:
+                case KeepDuration.Days7:
                     return Resx.Instance.Keep7Days;
 
-                case KeepDuration.TwoWeeks:
+                case KeepDuration.Weeks2:
                     return Resx.Instance.Keep2Weeks;
 
-                case KeepDuration.OneMonth:
+                case KeepDuration.Month1:
                     return Resx.Instance.Keep1Month;
             }
 

@@ -7,7 +7,7 @@ namespace EvsaVia.ErrorMessaging
     public class ErrorHandler : IErrorHandler
     {
         /// <summary>
-        /// Null notifications are ignored. Error types other than Parsing and Networking show
+        /// Null notifications are ignored. Error types other than ParsingError and UrlError show
         /// nothing.
         /// </summary>
         public void HandleError(ErrorNotification notification)
@@ -16,11 +16,11 @@ namespace EvsaVia.ErrorMessaging
                 return;
             switch (notification.ErrorType)
             {
-                case ErrorType.Parsing:
+                case ErrorType.ParsingError:
                     // ErrorParam must be non-null here, since ToString is called on it directly.
                     MessageBox.Show(string.Format(Resx.Instance.Error_ParsingFormat, notification.ErrorParam.ToString()), Resx.Instance.MsgBox_Error, MessageBoxButton.OK);
                     break;
-                case ErrorType.Networking:
+                case ErrorType.UrlError:
                     MessageBox.Show(string.Format(Resx.Instance.Error_WrongUrl, notification.ErrorParam.ToString()), Resx.Instance.MsgBox_Error, MessageBoxButton.OK);
                     break;
             }

@@ -72,9 +72,9 @@ namespace EvsaVia.Helpers
             Color? secondaryColor = Configuration.Instance.SecondaryColor.GetColor();
             Color? separatorColor = Configuration.Instance.SecondaryColor.GetColor();
 
-            if (theme == ThemeOverride.Default)
+            if (theme == ThemeOverride.None)
             {
-                // Default resolves to the system's own dark or light setting.
+                // None resolves to the system's own dark or light setting.
                 theme = Visibility.Visible.Equals(Application.Current.Resources["PhoneDarkThemeVisibility"]) ? ThemeOverride.Dark : ThemeOverride.Light;
             }
 

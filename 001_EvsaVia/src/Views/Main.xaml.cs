@@ -1,10 +1,8 @@
 using System;
 using System.Windows;
-using EvsaVia.Resources;
 using Microsoft.Phone.Controls;
 using System.Windows.Navigation;
 using NExtensions.Phone;
-using EvsaVia.Download;
 using EvsaVia.Composition;
 using System.Windows.Controls;
 using Microsoft.Phone.Reactive;

@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using EvsaVia.Language;
 using EvsaVia.Model;
 using Microsoft.Xna.Framework.Media;
 using NExtensions.Input;

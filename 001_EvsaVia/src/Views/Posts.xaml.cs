@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EvsaVia.Composition;
-using EvsaVia.Language;
 using NExtensions;
 using NExtensions.Conversion;
 using NExtensions.Json;

@@ -822,8 +822,8 @@ namespace EvsaVia.Views
             }
 
             ApplicationViewModel.Instance.NavigationService.Navigate(
-                new Uri("/Views/PostDetail/PostDetail.xaml", UriKind.Relative),
-                NExtensions.Tuple.Create(summary, items, action, this.category, currentFeed));
+                new Uri("/Views/PostDetail.xaml", UriKind.Relative),
+                Tuple.Create(summary, items, action, this.category, currentFeed));
         }
 
         #endregion Commands

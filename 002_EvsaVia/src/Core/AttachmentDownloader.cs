@@ -21,10 +21,10 @@ namespace EvsaVia.Core
             {
                 Uri uri;
 
-                if (!Uri.TryCreate(attachment.Url, UriKind.RelativeOrAbsolute, out uri) || !allowedUriSchemes.Contains(uri.Scheme))
+                if (!Uri.TryCreate(attachment.Link, UriKind.RelativeOrAbsolute, out uri) || !allowedUriSchemes.Contains(uri.Scheme))
                     return new ArgumentException("The Url must be relative or absolute and using an allowed scheme: " + uri);
 
-                var request = (HttpWebRequest)WebRequest.Create(attachment.Url);
+                var request = (HttpWebRequest)WebRequest.Create(attachment.Link);
                 request.AllowReadStreamBuffering = true;
 
                 var registration = token.Register(request.Abort);
@@ -42,22 +42,8 @@ namespace EvsaVia.Core
 
                 var responseStream = response.GetResponseStream();
 
-                string fileName;
 
-                var extension = Path.GetExtension(uri.GetComponents(UriComponents.Path, UriFormat.Unescaped));
-                if (string.IsNullOrWhiteSpace(extension))
-                    fileName = Guid.NewGuid().ToString() + ".data";
-                else
-                    fileName = Guid.NewGuid().ToString() + extension;
-
-                var appPath = string.Format("/external/{0}/{1}/{2}/", 
-                    item.Feed.Id, 
-                    summary.Id, 
-                    fileName);
-
-                attachment.IsolatedStoragePath = appPath;
-
-                var localstream = attachment.Stream;
+                var localstream = FeedManager.OpenStream(attachment);
 
                 var ex = await CopyStream(responseStream, localstream);
 
@@ -79,7 +65,7 @@ namespace EvsaVia.Core
                     {
                         switch (Configuration.Instance.FirstImageStrategy)
                         {
-                            case FirstImageStrategy.FirstAttached:
+                            case FirstImageStrategy.First:
                                 if (string.IsNullOrEmpty(summary.FirstImage) || summary.FirstImage == "#default")
                                 {
                                     if (size > 4096)
@@ -121,10 +107,10 @@ namespace EvsaVia.Core
             {
                 Uri uri;
 
-                if (!Uri.TryCreate(attachment.Url, UriKind.RelativeOrAbsolute, out uri) || !allowedUriSchemes.Contains(uri.Scheme))
+                if (!Uri.TryCreate(attachment.Link, UriKind.RelativeOrAbsolute, out uri) || !allowedUriSchemes.Contains(uri.Scheme))
                     return Tuple.Create(request, (Exception)new ArgumentException("The Url must be relative or absolute and using an allowed scheme: " + uri));
 
-                request = (HttpWebRequest)WebRequest.Create(attachment.Url);
+                request = (HttpWebRequest)WebRequest.Create(attachment.Link);
                 request.AllowReadStreamBuffering = true;
 
                 var responseTask = Task<WebResponse>.Factory.FromAsync(request.BeginGetResponse, request.EndGetResponse, request);
@@ -135,21 +121,8 @@ namespace EvsaVia.Core
 
                 var responseStream = response.GetResponseStream();
 
-                string fileName;
 
-                var extension = Path.GetExtension(uri.GetComponents(UriComponents.Path, UriFormat.Unescaped));
-                if (string.IsNullOrWhiteSpace(extension))
-                    fileName = Guid.NewGuid().ToString() + ".data";
-                else
-                    fileName = Guid.NewGuid().ToString() + extension;
-
-                var appPath = string.Format("/external/{0}/{1}/{2}/", item.Feed.Id,
-                                            summary.Id,
-                                            fileName);
-
-                attachment.IsolatedStoragePath = appPath;
-
-                var localstream = attachment.Stream;
+                var localstream = FeedManager.OpenStream(attachment);
 
                 var ex = await CopyStream(responseStream, localstream);
 
@@ -171,7 +144,7 @@ namespace EvsaVia.Core
                     {
                         switch (Configuration.Instance.FirstImageStrategy)
                         {
-                            case FirstImageStrategy.FirstAttached:
+                            case FirstImageStrategy.First:
                                 if (string.IsNullOrEmpty(summary.FirstImage) || summary.FirstImage == "#default")
                                 {
                                     if (size > 4096)

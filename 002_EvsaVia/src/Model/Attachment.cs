@@ -6,8 +6,8 @@ namespace EvsaVia.Model
     using NExtensions.ViewModel;
 
     /// <summary>
-    /// Order values fix the XML element order. DownloadProgress, Size and IsJpegOrPng are not
-    /// serialized.
+    /// Order values fix the XML element order. DownloadProgress, MimeType, Size and
+    /// IsJpegOrPng are not serialized.
     /// </summary>
     [DataContract]
     public class Attachment : NotifyingObject
@@ -78,6 +78,8 @@ namespace EvsaVia.Model
 
         [DataMember(Order = 2)]
         public string Link { get; set; }
+
+        public string MimeType { get; set; }
 
         public int Size { get; set; }
 

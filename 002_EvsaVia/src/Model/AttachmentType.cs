@@ -14,6 +14,8 @@ namespace EvsaVia.Model
     Silverlight,
     Youtube,
     VideoLink,
-    File
+    File,
+    Vimeo,
+    Facebook
     }
   }

@@ -13,7 +13,7 @@ namespace EvsaVia.Views.Settings
     {
         public SettingsViewModel()
         {
-            KeepDays = new[] { KeepDuration.OneDay, KeepDuration.OneWeek, KeepDuration.TwoWeek, KeepDuration.AlwaysKeep, KeepDuration.NeverKeep };
+            KeepDays = new[] { KeepDuration.Days3, KeepDuration.Days7, KeepDuration.Weeks2, KeepDuration.Month1, KeepDuration.Always, KeepDuration.None };
 
             // TimeSpan.MaxValue sorts last in the list, so any custom value is inserted before it.
             var durations = new List<TimeSpan> { TimeSpan.FromMinutes(15), TimeSpan.FromMinutes(30), TimeSpan.FromHours(1), TimeSpan.FromHours(2), TimeSpan.FromHours(4), TimeSpan.MaxValue };
