@@ -36,11 +36,12 @@ namespace EvsaVia.Composition
         #region IApplicationService Members
 
         /// <summary>
-        /// The queue is replayed but never cleared; later requests run immediately because
-        /// isStarted is now true.
+        /// The container is made from the program's parts, then the queue is replayed but never
+        /// cleared; later requests run immediately because isStarted is now true.
         /// </summary>
         public void StartService(ApplicationServiceContext context)
         {
+            Container = new CompositionContainer(new AssemblyCatalog(typeof(IoC).Assembly));
             isStarted = true;
             foreach (var item in ToDoWhenStated)
             {
