@@ -448,7 +448,9 @@ namespace EvsaVia
 								}
 
 								// Saving runs on a worker thread; XElement is cleared only after
-								// the item is saved, releasing the parsed XML kept for that save.
+								// the item is saved, releasing the parsed XML kept for that save. The
+								// downloads are queued once the posts are saved, so the download loop
+								// reads the saved posts instead of racing their first save.
 								new Action(() =>
 								{
 									foreach (var t in newRssItems)
@@ -457,9 +459,8 @@ namespace EvsaVia
 										t.Item2.XElement = null;
 										rssStore.IsDirty = true;
 									}
+									EnqueueAttachmentDownloads(newRssItems.Select(a => a.Item2).Where(a => !a.Parsed || a.RemainingDownloads > 0));
 								}).QueueUserWorkItem();
-
-								EnqueueAttachmentDownloads(newRssItems.Select(a => a.Item2).Where(a => !a.Parsed || a.RemainingDownloads > 0));
 
 								store.LastCheck = DateTime.Now;
 							}
