@@ -30,7 +30,8 @@ namespace EvsaVia.Model
         public event PropertyChangedEventHandler PropertyChanged;
 
         ObservableCollection<string> categories;
-        [DataMember(Order = 4)]
+        // Not serialized: loading the feeds rebuilds it, and a saved list would be appended to the
+        // rebuilt one, doubling every category after a restart.
         public ObservableCollection<string> Categories
         {
             get { return categories; }
