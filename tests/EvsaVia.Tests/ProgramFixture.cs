@@ -1,0 +1,171 @@
+using System;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Windows;
+using EvsaVia;
+using EvsaVia.Model;
+using PhoneHost;
+using Xunit;
+
+namespace EvsaVia.Tests
+{
+    [CollectionDefinition("Program", DisableParallelization = true)]
+    public class ProgramCollection : ICollectionFixture<ProgramFixture>
+    {
+    }
+
+    /// <summary>
+    /// Starts the program once, as the start does, with the remote servers served by a copy of
+    /// the web stand-in's data on this machine.
+    /// </summary>
+    public sealed class ProgramFixture : IDisposable
+    {
+        public ProgramFixture()
+        {
+            var root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "EvsaVia.sln")))
+                root = Path.GetDirectoryName(root.TrimEnd('/'));
+            WebData = Path.Combine(Path.GetTempPath(), "evsavia-web-" + Guid.NewGuid().ToString("N"));
+            Copy(Path.Combine(root, "stubs", "WebStandIn", "data"), WebData);
+            Server = new WebStandIn.Server(WebData) { Log = null };
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Server.Start(0));
+
+            Phone.Start(Path.Combine(root, "stubs", "PhoneHost", "example-configuration.xml"));
+            Example = Configuration.Instance;
+        }
+
+        /// <summary>
+        /// The configuration read from the package at start.
+        /// </summary>
+        public Configuration Example { get; private set; }
+
+        public WebStandIn.Server Server { get; private set; }
+
+        public string WebData { get; private set; }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+            Directory.Delete(WebData, true);
+            ProgramTest.ClearStore();
+        }
+
+        static void Copy(string source, string target)
+        {
+            Directory.CreateDirectory(target);
+            foreach (var file in Directory.GetFiles(source))
+                File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
+            foreach (var directory in Directory.GetDirectories(source))
+                Copy(directory, Path.Combine(target, Path.GetFileName(directory)));
+        }
+    }
+
+    /// <summary>
+    /// Each test starts from an empty store, no running downloads, the example configuration and
+    /// fresh settings.
+    /// </summary>
+    [Collection("Program")]
+    public abstract class ProgramTest : IDisposable
+    {
+        protected ProgramTest(ProgramFixture fixture)
+        {
+            Fixture = fixture;
+            Reset();
+        }
+
+        protected static ApplicationViewModel App
+        {
+            get { return Phone.AppViewModel; }
+        }
+
+        protected ProgramFixture Fixture { get; private set; }
+
+        public void Dispose()
+        {
+            Reset();
+        }
+
+        public static void ClearStore()
+        {
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+                Clear(store, "");
+        }
+
+        protected static void OnUI(Action action)
+        {
+            Phone.OnUIThread(action);
+        }
+
+        /// <summary>
+        /// Waits until the condition holds, with the UI thread's queue run through each time.
+        /// </summary>
+        protected static void WaitFor(Func<bool> condition, int seconds = 20)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (true)
+            {
+                var holds = false;
+                OnUI(() => holds = condition());
+                if (holds)
+                    return;
+                Assert.True(DateTime.UtcNow < until, "timed out waiting");
+                Thread.Sleep(50);
+            }
+        }
+
+        protected static string[] TakeMessages()
+        {
+            lock (MessageBox.Shown)
+            {
+                var shown = MessageBox.Shown.ToArray();
+                MessageBox.Shown.Clear();
+                return shown;
+            }
+        }
+
+        /// <summary>
+        /// Fetches the configured feeds into a new store through the download manager, as a
+        /// launch does, and waits until the posts and their pictures are in.
+        /// </summary>
+        protected static RssStore Refresh(int expectedPosts)
+        {
+            var store = new RssStore();
+            OnUI(() => App.RssStore = store);
+            WaitFor(() => store.ItemStores.Sum(s => s.Items.Count) >= expectedPosts && !App.DownloadManager.IsRefreshingFeed);
+            WaitFor(() => !App.DownloadManager.IsDownloadingFiles && App.DownloadManager.RemainingDownloads == 0);
+            return store;
+        }
+
+        void Reset()
+        {
+            OnUI(() =>
+            {
+                App.RssStore = null;
+                App.TweetStore = null;
+                App.DownloadManager.StopTimer();
+                App.DownloadManager.ClearQueue();
+                App.Settings = new Settings();
+                App.NavigationService = new NExtensions.Navigation.NavigationService();
+            });
+            WaitFor(() => !App.DownloadManager.IsRefreshingFeed && !App.DownloadManager.IsDownloadingFiles);
+            Configuration.Instance = Fixture.Example;
+            ClearStore();
+            TakeMessages();
+            MessageBox.Answer = MessageBoxResult.OK;
+        }
+
+        static void Clear(IsolatedStorageFile store, string folder)
+        {
+            foreach (var file in store.GetFileNames(folder + "*"))
+                store.DeleteFile(folder + file);
+            foreach (var directory in store.GetDirectoryNames(folder + "*"))
+            {
+                Clear(store, folder + directory + "/");
+                store.DeleteDirectory(folder + directory);
+            }
+        }
+    }
+}
