@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using EvsaVia.Model;
+using System.Windows;
 using EvsaVia.Views;
 using Xunit;
 
@@ -44,7 +45,56 @@ namespace EvsaVia.Tests
             var posts = new PostsViewModel();
             posts.Refresh.Execute(null);
 
-            WaitFor(() => store.ItemStores.Sum(s => s.Items.Count) == 5 && !App.DownloadManager.IsRefreshingFeed);
+            WaitUntilOffline(store, 5);
+        }
+    
+        [Fact]
+        public void OldPostsAreRemovedWithTheirFoldersWhenSettingsApply()
+        {
+            UseFeeds(Fixture.Serve("ages.rss", Rss(RssItem("Recent", DateTime.Now.AddDays(-1)), RssItem("Old", DateTime.Now.AddDays(-5)))));
+            var store = Refresh(2);
+            var old = store.ItemStores[0].Items.Single(i => i.Title == "Old");
+            Assert.True(FeedManager.Store.DirectoryExists(FeedManager.GetStoreFullPath(old)));
+
+            App.Settings.KeepDuration = KeepDuration.Days3;
+            OnUI(() => App.ApplySettings());
+
+            Assert.Equal(new[] { "Recent" }, store.ItemStores[0].Items.Select(i => i.Title));
+            WaitFor(() => !FeedManager.Store.DirectoryExists(FeedManager.GetStoreFullPath(old)));
+        }
+
+        [Fact]
+        public void AnUnreachableOrBrokenFeedIsReportedAndTheOthersStillRefresh()
+        {
+            UseFeeds(new Uri("http://test.example/missing.rss"), Fixture.Serve("broken.rss", "not a feed"), Fixture.Serve("good.rss", Rss(RssItem("Good", DateTime.Now))));
+
+            var store = Refresh(1);
+
+            Assert.Equal(new[] { "Feed 3" }, store.ItemStores.Select(s => s.Name));
+            WaitFor(() => MessageBox.Shown.Count == 2);
+            Assert.Equal(new[] { Resx.Instance.Error_WrongUrl, Resx.Instance.Error_ParsingFormat }, TakeMessages());
+        }
+
+        [Fact]
+        public void ASavedStoreReadsBackWithItsItemsAndFlags()
+        {
+            var store = Refresh(5);
+            var news = store.ItemStores[0].Items;
+            news[0].IsRead = true;
+            news[1].IsFavorite = true;
+            store.IsDirty = true;
+
+            OnUI(() => App.Closing());
+            OnUI(() => App.RssStore = null);
+            OnUI(() => App.Launching());
+            WaitFor(() => App.RssStore != null);
+
+            var read = App.RssStore.ItemStores.SelectMany(s => s.Items).ToArray();
+            Assert.NotSame(store, App.RssStore);
+            Assert.Equal(store.ItemStores.SelectMany(s => s.Items).Select(i => i.Title), read.Select(i => i.Title));
+            Assert.Equal(new[] { news[0].Id }, read.Where(i => i.IsRead).Select(i => i.Id));
+            Assert.Equal(new[] { news[1].Id }, read.Where(i => i.IsFavorite).Select(i => i.Id));
+            Assert.Equal(new[] { "culture", "local", "opinion", "tips" }, App.RssStore.Categories);
         }
     }
 }

@@ -44,6 +44,17 @@ namespace EvsaVia.Tests
 
         public WebStandIn.Server Server { get; private set; }
 
+        /// <summary>
+        /// Serves a file at http://test.example/NAME.
+        /// </summary>
+        public Uri Serve(string name, string content)
+        {
+            var path = Path.Combine(WebData, "test.example", name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, content);
+            return new Uri("http://test.example/" + name);
+        }
+
         public string WebData { get; private set; }
 
         public void Dispose()
@@ -116,6 +127,36 @@ namespace EvsaVia.Tests
             }
         }
 
+        /// <summary>
+        /// The example configuration with other feeds.
+        /// </summary>
+        protected void UseFeeds(params Uri[] feeds)
+        {
+            var example = Fixture.Example;
+            Configuration.Instance = new Configuration
+            {
+                AppId = example.AppId,
+                Title = example.Title,
+                DisplayFeeds = true,
+                Refresh = example.Refresh,
+                TwitterRefresh = example.TwitterRefresh,
+                StatsErrorUrl = example.StatsErrorUrl,
+                RssFeeds = feeds.Select((f, i) => new RssFeed { FeedUri = f, Name = "Feed " + (i + 1), Rank = i + 1 }).ToArray()
+            };
+        }
+
+        protected static string Rss(params string[] items)
+        {
+            return "<rss version='2.0'><channel>" + string.Concat(items) + "</channel></rss>";
+        }
+
+        protected static string RssItem(string title, DateTime date, string category = null, string description = "text")
+        {
+            return "<item><title>" + title + "</title><guid>" + title + "</guid><pubDate>" + date.ToUniversalTime().ToString("r")
+                + "</pubDate>" + (category == null ? "" : "<category>" + category + "</category>")
+                + "<description>" + description + "</description></item>";
+        }
+
         protected static string[] TakeMessages()
         {
             lock (MessageBox.Shown)
@@ -132,11 +173,19 @@ namespace EvsaVia.Tests
         /// </summary>
         protected static RssStore Refresh(int expectedPosts)
         {
-            var store = new RssStore();
+            var store = new RssStore { Version = "4" };
             OnUI(() => App.RssStore = store);
-            WaitFor(() => store.ItemStores.Sum(s => s.Items.Count) >= expectedPosts && !App.DownloadManager.IsRefreshingFeed);
-            WaitFor(() => !App.DownloadManager.IsDownloadingFiles && App.DownloadManager.RemainingDownloads == 0);
+            WaitUntilOffline(store, expectedPosts);
             return store;
+        }
+
+        /// <summary>
+        /// Waits until the store holds the posts and each one is offline with its pictures.
+        /// </summary>
+        protected static void WaitUntilOffline(RssStore store, int expectedPosts)
+        {
+            WaitFor(() => store.ItemStores.Sum(s => s.Items.Count) == expectedPosts && !App.DownloadManager.IsRefreshingFeed
+                && store.ItemStores.SelectMany(s => s.Items).All(i => i.Parsed && i.RemainingDownloads == 0) && !App.DownloadManager.IsDownloadingFiles);
         }
 
         void Reset()
