@@ -200,6 +200,9 @@ namespace EvsaVia.Tests
                 App.NavigationService = new NExtensions.Navigation.NavigationService();
             });
             WaitFor(() => !App.DownloadManager.IsRefreshingFeed && !App.DownloadManager.IsDownloadingFiles);
+            // View models of earlier tests still listen to the messenger until they are collected.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             Configuration.Instance = Fixture.Example;
             ClearStore();
             TakeMessages();
