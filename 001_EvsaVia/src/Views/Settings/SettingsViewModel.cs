@@ -21,8 +21,8 @@ namespace EvsaVia.Views.Settings
             if (!durations.Contains(value))
             {
                 // Insert the configured interval at its sorted position so a value outside the
-                // preset list still appears; e.g. 45 minutes has three smaller entries, so it goes
-                // at index 3, before two hours.
+                // preset list still appears; e.g. 45 minutes has two smaller entries, so it goes
+                // at index 2, before one hour.
                 var index = durations.Count(d => d < value);
                 durations.Insert(index, value);
             }
