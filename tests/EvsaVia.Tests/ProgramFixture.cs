@@ -190,16 +190,18 @@ namespace EvsaVia.Tests
 
         void Reset()
         {
+            // The timers stop and the running refresh ends before the stores go.
+            OnUI(() => App.DownloadManager.StopTimer());
+            Thread.Sleep(100);
+            WaitFor(() => !App.DownloadManager.IsRefreshingFeed && !App.DownloadManager.IsDownloadingFiles);
             OnUI(() =>
             {
                 App.RssStore = null;
                 App.TweetStore = null;
-                App.DownloadManager.StopTimer();
                 App.DownloadManager.ClearQueue();
                 App.Settings = new Settings();
                 App.NavigationService = new NExtensions.Navigation.NavigationService();
             });
-            WaitFor(() => !App.DownloadManager.IsRefreshingFeed && !App.DownloadManager.IsDownloadingFiles);
             // View models of earlier tests still listen to the messenger until they are collected.
             GC.Collect();
             GC.WaitForPendingFinalizers();
