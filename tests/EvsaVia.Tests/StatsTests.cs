@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Xml.Linq;
+using EvsaVia.Composition;
+using EvsaVia.Model;
+using Microsoft.WebAnalytics;
+using Microsoft.WebAnalytics.Contracts;
+using Microsoft.WebAnalytics.Data;
+using Xunit;
+
+namespace EvsaVia.Tests
+{
+    public class StatsTests : ProgramTest
+    {
+        public StatsTests(ProgramFixture fixture) : base(fixture)
+        {
+        }
+
+        [Fact]
+        public void ActionsAndNavigationsReachTheAnalyticsLog()
+        {
+            var collector = (WP7DataCollector)IoC.Container.GetExportedValue<IDataCollector>();
+            var before = collector.Events.Count;
+
+            App.Stats.ActionTriggered(Stats.LaunchAction);
+            App.Stats.LogNavigate(Tuple.Create(new Uri("/Views/Main.xaml", UriKind.Relative), new Uri("/Views/Posts.xaml?action=all", UriKind.Relative)));
+
+            var events = collector.Events.Skip(before).ToArray();
+            Assert.Equal("evsavia-demo", collector.Title);
+            Assert.Equal(HitType.Event, events[0].HitType);
+            Assert.Equal("8c5d4a1e-3b7f-4e2a-9d61-5f0c2b7a9e13/EvsaVia/Launch", events[0].NavigationState);
+            Assert.Equal(HitType.PageView, events[1].HitType);
+            Assert.Equal("8c5d4a1e-3b7f-4e2a-9d61-5f0c2b7a9e13/EvsaVia/Views/Posts.xaml?action=all", events[1].NavigationState);
+            Assert.Equal("8c5d4a1e-3b7f-4e2a-9d61-5f0c2b7a9e13/EvsaVia/Views/Main.xaml", events[1].Referrer);
+        }
+
+        static XElement[] SavedErrors()
+        {
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            using (var file = store.OpenFile("statsdata", FileMode.Open))
+                return XDocument.Load(file).Root.Element("errors").Elements().ToArray();
+        }
+
+        [Fact]
+        public void ErrorsStayQueuedUntilTheErrorServerTakesThem()
+        {
+            var received = Path.Combine(Fixture.WebData, "stats.service.example", "errors", "evsavia-demo");
+            var errorUrl = Configuration.Instance.StatsErrorUrl;
+            Configuration.Instance.StatsErrorUrl = "http://127.0.0.1:1/errors/{0}";
+            try
+            {
+                var stats = new Stats();
+                stats.ErrorTriggered("first failure");
+                WaitFor(() =>
+                {
+                    stats.SaveToStorage();
+                    return SavedErrors().Length == 1;
+                });
+
+                Configuration.Instance.StatsErrorUrl = errorUrl;
+                var restarted = new Stats();
+                restarted.LoadFromStorage();
+                restarted.SendErrors();
+
+                WaitFor(() => Directory.Exists(received) && Directory.GetFiles(received).Length == 1);
+                var sent = XDocument.Load(Directory.GetFiles(received).Single()).Root;
+                Assert.Equal("true", (string)sent.Attribute("IsTest"));
+                Assert.Equal("first failure", (string)sent.Element("error").Attribute("Message"));
+                WaitFor(() =>
+                {
+                    restarted.SaveToStorage();
+                    return SavedErrors().Length == 0;
+                });
+            }
+            finally
+            {
+                Configuration.Instance.StatsErrorUrl = errorUrl;
+            }
+        }
+    }
+}
