@@ -27,7 +27,7 @@ namespace EvsaVia
 {
 	public static class FeedManager
 	{
-		private static readonly Regex regExAttributes = new Regex(@"(?<name>\w+)=('(?<value>[^'])*'|""(?<value>[^""]*)"")", RegexOptions.IgnorePatternWhitespace | RegexOptions.Singleline | RegexOptions.IgnoreCase);
+		private static readonly Regex regExAttributes = new Regex(@"(?<name>\w+)=('(?<value>[^']*)'|""(?<value>[^""]*)"")", RegexOptions.IgnorePatternWhitespace | RegexOptions.Singleline | RegexOptions.IgnoreCase);
 		private static readonly Regex regExImg = new Regex("(?<link><img((?<src>src=\"(?<srcvalue>[^\"]*)\"?|src='(?<srcvalue>[^']*)')|[^>])*?>)", RegexOptions.IgnorePatternWhitespace | RegexOptions.Singleline | RegexOptions.IgnoreCase);
 		internal static object lockStore = new object();
 		internal static IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication();

@@ -25,8 +25,8 @@ namespace EvsaVia.Views
 {
     public class PostDetailViewModel : PhoneViewModel
     {
-        private static readonly Regex imageRegex = new Regex(@"<img\s(src=""(?<src>[^""]*)""|src='(?<src>[^'])*'|[^/>])+/?>", RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
-        private static readonly Regex linkRegex = new Regex(@"<a\s(href=""(?<href>[^""]*)""|href='(?<href>[^'])*'|[^/>])+/?>", RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
+        private static readonly Regex imageRegex = new Regex(@"<img\s(src=""(?<src>[^""]*)""|src='(?<src>[^']*)'|[^/>])+/?>", RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
+        private static readonly Regex linkRegex = new Regex(@"<a\s(href=""(?<href>[^""]*)""|href='(?<href>[^']*)'|[^/>])+/?>", RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace);
 
         private static readonly string[] videopaths = new[] {"/dailymotion", "/youtube"};
 
