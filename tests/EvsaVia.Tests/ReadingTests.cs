@@ -102,6 +102,20 @@ namespace EvsaVia.Tests
             Assert.Contains("tmpsrc='/items/", vm.Content);
             Assert.False(items[0].IsRead);
 
+            var picture = vm.SelectedItem.Attachments.Single();
+            NExtensions.Phone.Controls.NotificationBox.Choice = Resx.Instance.PostDetail_ViewImage;
+            try
+            {
+                OnUI(() => vm.BrowserClick("img|<a href='http://news.example/full.png'><img src='" + picture.HtmlPath + "'/></a>"));
+            }
+            finally
+            {
+                NExtensions.Phone.Controls.NotificationBox.Choice = null;
+            }
+            var shown = App.NavigationService.Navigations.Single();
+            Assert.Equal("/Views/PictoView/PictoView.xaml", shown.Key.OriginalString);
+            Assert.Equal(new[] { picture }, ((Tuple<Attachment[], int>)shown.Value).Item1);
+
             OnUI(() => vm.Next.Execute(null));
             WaitFor(() => vm.SelectedIndex == 2 && items[2].IsRead);
             Assert.False(vm.Next.CanExecute(null));
