@@ -33,7 +33,7 @@ namespace System.Windows
             var path = Path.Combine(Current.PackageFolder, uriResource.OriginalString.TrimStart('/'));
             if (!File.Exists(path))
                 return null;
-            return new StreamResourceInfo(File.OpenRead(path), null);
+            return new StreamResourceInfo(File.OpenRead(path));
         }
     }
 
@@ -158,13 +158,11 @@ namespace System.Windows.Resources
 {
     public class StreamResourceInfo
     {
-        public StreamResourceInfo(Stream stream, string contentType)
+        public StreamResourceInfo(Stream stream)
         {
             Stream = stream;
-            ContentType = contentType;
         }
 
-        public string ContentType { get; private set; }
         public Stream Stream { get; private set; }
     }
 }

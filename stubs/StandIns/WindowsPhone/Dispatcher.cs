@@ -26,11 +26,6 @@ namespace System.Windows.Threading
             queue.Add(action);
         }
 
-        public void BeginInvoke(Delegate method, params object[] args)
-        {
-            queue.Add(() => method.DynamicInvoke(args));
-        }
-
         void Run()
         {
             SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(this));

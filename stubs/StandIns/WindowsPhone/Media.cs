@@ -91,7 +91,6 @@ namespace Microsoft.Xna.Framework.Media
 {
     public class Picture
     {
-        public string Name { get; internal set; }
     }
 
     /// <summary>
@@ -115,7 +114,7 @@ namespace Microsoft.Xna.Framework.Media
                 path = Path.Combine(Folder, Path.GetFileNameWithoutExtension(name) + " (" + i + ")" + Path.GetExtension(name));
             using (var file = File.Create(path))
                 source.CopyTo(file);
-            return new Picture { Name = Path.GetFileName(path) };
+            return new Picture();
         }
     }
 }

@@ -139,8 +139,7 @@ namespace Microsoft.Phone.Net.NetworkInformation
     {
         None,
         Ethernet,
-        Wireless80211,
-        MobileBroadbandGsm
+        Wireless80211
     }
 
     public static class NetworkInterface
