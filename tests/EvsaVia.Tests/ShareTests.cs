@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using EvsaVia.Model;
 using EvsaVia.Views.Comments;
 using EvsaVia.Views.Publish;
@@ -48,7 +49,7 @@ namespace EvsaVia.Tests
         }
 
         [Fact]
-        public void CommentsAreReadFromTheFeedAndSentToThePostsCommentApi()
+        public async Task CommentsAreReadFromTheFeedAndSentToThePostsCommentApi()
         {
             var summary = Refresh(5).ItemStores[0].Items.Single(i => i.Title == "Harbour bridge reopens after repairs");
             var item = FeedManager.ReadItem(summary);
@@ -57,12 +58,12 @@ namespace EvsaVia.Tests
             App.Settings.CommentSite = "http://ann.example";
             var vm = new CommentsViewModel();
 
-            vm.Load(Tuple.Create(item, summary, "News")).Wait();
+            await vm.Load(Tuple.Create(item, summary, "News"));
             Assert.Equal(2, vm.Comments.Count);
             Assert.Null(vm.Message);
 
             vm.NewComment = "Well done";
-            vm.SendComment().Wait();
+            await vm.SendComment();
             var posted = File.ReadAllText(Directory.GetFiles(Path.Combine(Fixture.WebData, "news.example", "comments", "1", "post")).Single());
             Assert.Contains("<description>Well done</description>", posted);
             Assert.Contains("<author>ann@example.org</author>", posted);
@@ -71,7 +72,7 @@ namespace EvsaVia.Tests
             Assert.Null(vm.NewComment);
 
             item = new Item { CommentApiRss = Fixture.Serve("nocomment.rss", Rss()).ToString() };
-            vm.Load(Tuple.Create(item, summary, "News")).Wait();
+            await vm.Load(Tuple.Create(item, summary, "News"));
             Assert.Empty(vm.Comments);
             Assert.Equal(Resx.Instance.Comment_NoComment, vm.Message);
         }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using EvsaVia.Model;
 using EvsaVia.Views.Tweets;
 using Xunit;
@@ -22,7 +23,7 @@ namespace EvsaVia.Tests
         }
 
         [Fact]
-        public void TimelineAndHashtagRefreshAskOnlyForNewerTweetsAndKeepReadFlags()
+        public async Task TimelineAndHashtagRefreshAskOnlyForNewerTweetsAndKeepReadFlags()
         {
             var tweets = Path.Combine(Fixture.WebData, "tweets.txt");
             var original = File.ReadAllText(tweets);
@@ -47,7 +48,7 @@ namespace EvsaVia.Tests
                 Assert.Equal(new[] { false, false, true }, store.TweetCollections[0].Tweets.Select(t => t.IsRead));
 
                 OnUI(() => App.Closing());
-                var saved = TweetsManager.ReadTweetStoreAsync().Result;
+                var saved = await TweetsManager.ReadTweetStoreAsync();
                 Assert.Equal(new[] { 3, 3 }, saved.TweetCollections.Select(c => c.Tweets.Count));
                 Assert.True(saved.TweetCollections[0].Tweets[2].IsRead);
             }
