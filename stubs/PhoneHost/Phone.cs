@@ -116,7 +116,7 @@ namespace PhoneHost
                     {
                         output.WriteLine("  " + summary.PubDate.ToString("u") + " " + summary.Title
                             + (summary.IsRead ? " [read]" : "") + (summary.IsFavorite ? " [favourite]" : "")
-                            + (summary.HasFirstImage ? " first image " + summary.FirstImage : ""));
+                            + (summary.FirstImage != ItemSummary.DefaultFirstImage ? " first image " + summary.FirstImage : ""));
                         foreach (var attachment in FeedManager.ReadItem(summary).Attachments)
                             output.WriteLine("    " + attachment.Type + " " + attachment.State + " " + attachment.Link + " -> " + attachment.IsolatedStoragePath
                                 + (FeedManager.Store.FileExists(attachment.IsolatedStoragePath) ? " (file saved)" : ""));
