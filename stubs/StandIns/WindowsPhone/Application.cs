@@ -1,6 +1,6 @@
-// Windows Phone platform stand-in (the host): the application object with its resources and its
-// package folder, the deployment with its UI thread, the lifetime service contract and the message
-// box. The host (stubs/PhoneHost, or a test) creates the Application and fills it.
+// Windows Phone platform stand-in (the host): the application object with its resources, its
+// package folder and its unhandled-error event, the deployment with its UI thread, the lifetime
+// service contract and the message box. The host (stubs/PhoneHost, or a test) creates the Application and fills it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,6 +25,19 @@ namespace System.Windows
 
         public ResourceDictionary Resources { get; private set; }
 
+        public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
+
+        /// <summary>
+        /// Raised by the UI thread for work that threw; true when a handler marked it handled.
+        /// </summary>
+        internal bool RaiseUnhandledException(Exception exception)
+        {
+            var args = new ApplicationUnhandledExceptionEventArgs { ExceptionObject = exception };
+            if (UnhandledException != null)
+                UnhandledException(this, args);
+            return args.Handled;
+        }
+
         /// <summary>
         /// Opens a file of the app package by its relative URI; null when the package has none.
         /// </summary>
@@ -35,6 +48,13 @@ namespace System.Windows
                 return null;
             return new StreamResourceInfo(File.OpenRead(path));
         }
+    }
+
+    public class ApplicationUnhandledExceptionEventArgs : EventArgs
+    {
+        public Exception ExceptionObject { get; set; }
+
+        public bool Handled { get; set; }
     }
 
     public class ResourceDictionary

@@ -37,9 +37,11 @@ namespace System.Windows.Threading
                 }
                 catch (Exception ex)
                 {
-                    // As on the phone, an exception on the UI thread is reported and the thread
-                    // goes on with the next item.
-                    Console.Error.WriteLine("[UI thread] unhandled: " + ex);
+                    // As on the phone, an exception on the UI thread goes to the application's
+                    // UnhandledException event; it is printed only when no handler marked it
+                    // handled, and the thread goes on with the next item.
+                    if (Application.Current == null || !Application.Current.RaiseUnhandledException(ex))
+                        Console.Error.WriteLine("[UI thread] unhandled: " + ex);
                 }
             }
         }
