@@ -1,8 +1,8 @@
 // The start (stand-in for the phone that runs the app): does the phone's part as App.xaml and the
 // app manifest declare it. It sets the device theme, serves the app package from a folder with the
 // configuration encrypted as the app's packager does, runs the UI thread, creates the IoC lifetime
-// service and the application view model, raises Launching and Closing as App.xaml.cs does, and
-// prints what the stores hold.
+// service and the application view model, writes the post page assets, records unhandled errors
+// and raises Launching and Closing as App.xaml.cs does, and prints what the stores hold.
 using System;
 using System.IO;
 using System.Linq;
@@ -44,6 +44,15 @@ namespace PhoneHost
             application.Resources.Add("PhoneForegroundColor", Color.FromArgb(0xFF, 0xFF, 0xFF, 0xFF));
             application.Resources.Add("PhoneAccentBrush", new SolidColorBrush(accent));
 
+            // As App.Application_UnhandledException.
+            application.UnhandledException += (sender, e) =>
+            {
+                AppViewModel.Stats.ErrorTriggered(e.ExceptionObject.ToString());
+                AppViewModel.Stats.SaveToStorage();
+                AppViewModel.SaveDirtyState();
+                e.Handled = true;
+            };
+
             var assembly = typeof(ApplicationViewModel).Assembly.GetName().Name;
             Deployment.Current.EntryPointAssembly = assembly;
             Deployment.Current.Parts.Add(new AssemblyPart { Source = assembly + ".dll" });
@@ -54,6 +63,13 @@ namespace PhoneHost
                 var ioc = new IoC();
                 AppViewModel = new ApplicationViewModel();
                 application.Resources.Add("appvm", AppViewModel);
+                // As App's constructor: the post page assets get the theme colours.
+                Func<string, string> css = key =>
+                {
+                    var color = (Color)application.Resources[key];
+                    return string.Format("#{0:X2}{1:X2}{2:X2}", color.R, color.G, color.B);
+                };
+                AppViewModel.SaveAssetsToStorage(css("PhoneBackgroundColor"), css("PhoneForegroundColor"), css("PhoneAccentColor"));
                 ioc.StartService(new ApplicationServiceContext());
             });
         }

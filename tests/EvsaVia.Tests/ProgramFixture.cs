@@ -99,10 +99,11 @@ namespace EvsaVia.Tests
             Reset();
         }
 
-        public static void ClearStore()
+        /// <param name="keepAssets">Keeps the post page assets that the start wrote.</param>
+        public static void ClearStore(bool keepAssets = false)
         {
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
-                Clear(store, "");
+                Clear(store, "", keepAssets ? "Assets" : null);
         }
 
         protected static void OnUI(Action action)
@@ -206,16 +207,16 @@ namespace EvsaVia.Tests
             GC.Collect();
             GC.WaitForPendingFinalizers();
             Configuration.Instance = Fixture.Example;
-            ClearStore();
+            ClearStore(true);
             TakeMessages();
             MessageBox.Answer = MessageBoxResult.OK;
         }
 
-        static void Clear(IsolatedStorageFile store, string folder)
+        static void Clear(IsolatedStorageFile store, string folder, string keep = null)
         {
             foreach (var file in store.GetFileNames(folder + "*"))
                 store.DeleteFile(folder + file);
-            foreach (var directory in store.GetDirectoryNames(folder + "*"))
+            foreach (var directory in store.GetDirectoryNames(folder + "*").Where(d => d != keep))
             {
                 Clear(store, folder + directory + "/");
                 store.DeleteDirectory(folder + directory);

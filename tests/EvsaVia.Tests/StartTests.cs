@@ -1,3 +1,5 @@
+using System.IO;
+using System.IO.IsolatedStorage;
 using EvsaVia.Analytics;
 using EvsaVia.Composition;
 using EvsaVia.ErrorMessaging;
@@ -13,7 +15,7 @@ namespace EvsaVia.Tests
         }
 
         [Fact]
-        public void TheIoCServiceSatisfiesTheImportsWithTheProgramsOwnParts()
+        public void TheStartSatisfiesTheImportsWithTheProgramsOwnPartsAndWritesThePostPageAssets()
         {
             Assert.NotNull(IoC.Container);
             Assert.IsType<ErrorHandler>(App.ErrorHandler);
@@ -21,6 +23,15 @@ namespace EvsaVia.Tests
             Assert.Same(IoC.Container.GetExportedValue<Prioritizer>(), App.DownloadManager.Prioritizer);
             Assert.IsType<WP7DataCollector>(App.Stats.Log.Target);
             Assert.Equal("evsavia-demo", Configuration.Instance.AppId);
+
+            // As App's constructor, the start writes the post page assets with the theme colours.
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                Assert.True(store.FileExists("Assets/post.js"));
+                Assert.True(store.FileExists("Assets/ShadowedPlayButton.png"));
+                using (var reader = new StreamReader(store.OpenFile("Assets/empty.html", FileMode.Open)))
+                    Assert.Contains("body { background: #000000; color: #FFFFFF; }\n        a { color: #1BA1E2; }", reader.ReadToEnd().Replace("\r", ""));
+            }
         }
     }
 }

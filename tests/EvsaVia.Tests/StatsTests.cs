@@ -2,12 +2,14 @@ using System;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Windows;
 using System.Xml.Linq;
 using EvsaVia.Composition;
 using EvsaVia.Model;
 using Microsoft.WebAnalytics;
 using Microsoft.WebAnalytics.Contracts;
 using Microsoft.WebAnalytics.Data;
+using PhoneHost;
 using Xunit;
 
 namespace EvsaVia.Tests
@@ -44,33 +46,27 @@ namespace EvsaVia.Tests
         }
 
         [Fact]
-        public void ErrorsStayQueuedUntilTheErrorServerTakesThem()
+        public void ErrorsOnTheUIThreadStayQueuedUntilTheNextStartSendsThem()
         {
             var received = Path.Combine(Fixture.WebData, "stats.service.example", "errors", "evsavia-demo");
             var errorUrl = Configuration.Instance.StatsErrorUrl;
             Configuration.Instance.StatsErrorUrl = "http://127.0.0.1:1/errors/{0}";
             try
             {
-                var stats = new Stats();
-                stats.ErrorTriggered("first failure");
-                WaitFor(() =>
-                {
-                    stats.SaveToStorage();
-                    return SavedErrors().Length == 1;
-                });
+                Deployment.Current.Dispatcher.BeginInvoke(() => { throw new InvalidOperationException("first failure"); });
+                // The error is saved and the UI thread goes on running work.
+                WaitFor(() => SavedErrors().Any(e => ((string)e.Attribute("Message")).StartsWith("System.InvalidOperationException: first failure")));
 
                 Configuration.Instance.StatsErrorUrl = errorUrl;
-                var restarted = new Stats();
-                restarted.LoadFromStorage();
-                restarted.SendErrors();
+                Phone.Launch();
 
                 WaitFor(() => Directory.Exists(received) && Directory.GetFiles(received).Length == 1);
                 var sent = XDocument.Load(Directory.GetFiles(received).Single()).Root;
                 Assert.Equal("true", (string)sent.Attribute("IsTest"));
-                Assert.Equal("first failure", (string)sent.Element("error").Attribute("Message"));
+                Assert.StartsWith("System.InvalidOperationException: first failure", (string)sent.Element("error").Attribute("Message"));
                 WaitFor(() =>
                 {
-                    restarted.SaveToStorage();
+                    App.Stats.SaveToStorage();
                     return SavedErrors().Length == 0;
                 });
             }
