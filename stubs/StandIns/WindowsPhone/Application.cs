@@ -1,6 +1,7 @@
 // Windows Phone platform stand-in (the host): the application object with its resources, its
 // package folder and its unhandled-error event, the deployment with its UI thread, the lifetime
-// service contract and the message box. The host (stubs/PhoneHost, or a test) creates the Application and fills it.
+// service contract and the message box. The host (stubs/PhoneHost, or a test) creates the
+// Application and fills it.
 using System;
 using System.Collections.Generic;
 using System.IO;
