@@ -33,6 +33,8 @@ namespace EvsaVia.Tests
             Server = new WebStandIn.Server(WebData) { Log = null };
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Server.Start(0));
 
+            // The stats read what an earlier run left in the store.
+            ProgramTest.ClearStore();
             Phone.Start(Path.Combine(root, "stubs", "PhoneHost", "example-configuration.xml"));
             Example = Configuration.Instance;
         }

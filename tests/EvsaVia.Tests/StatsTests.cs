@@ -50,6 +50,7 @@ namespace EvsaVia.Tests
         {
             var received = Path.Combine(Fixture.WebData, "stats.service.example", "errors", "evsavia-demo");
             var errorUrl = Configuration.Instance.StatsErrorUrl;
+            var running = App.Stats;
             Configuration.Instance.StatsErrorUrl = "http://127.0.0.1:1/errors/{0}";
             try
             {
@@ -57,6 +58,8 @@ namespace EvsaVia.Tests
                 // The error is saved and the UI thread goes on running work.
                 WaitFor(() => SavedErrors().Any(e => ((string)e.Attribute("Message")).StartsWith("System.InvalidOperationException: first failure")));
 
+                // The next start: its container creates the stats anew, from the saved data.
+                OnUI(() => App.Stats = new Stats());
                 Configuration.Instance.StatsErrorUrl = errorUrl;
                 Phone.Launch();
 
@@ -73,6 +76,7 @@ namespace EvsaVia.Tests
             finally
             {
                 Configuration.Instance.StatsErrorUrl = errorUrl;
+                OnUI(() => App.Stats = running);
             }
         }
     }

@@ -42,6 +42,8 @@ namespace EvsaVia.Model
         public Stats()
         {
             deviceId = Microsoft.Phone.Info.DeviceExtendedProperties.GetValue("DeviceUniqueId") as byte[];
+            // What an earlier run saved stays queued until it is sent.
+            LoadFromStorage();
         }
 
         /// <summary>
