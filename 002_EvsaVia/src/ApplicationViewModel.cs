@@ -364,11 +364,9 @@ namespace EvsaVia
                 var directoryName = Path.GetDirectoryName(target);
                 if (!storage.DirectoryExists(directoryName))
                     storage.CreateDirectory(directoryName);
-                // OpenOrCreate does not truncate, so if the new content is shorter than the old
-                // file, the old bytes remain after it.
-                using (var file = storage.OpenFile(target, FileMode.OpenOrCreate, FileAccess.Write))
+                using (var file = storage.OpenFile(target, FileMode.Create, FileAccess.Write))
+                using (var sReader = new StreamReader(info.Stream))
                 {
-                    var sReader = new StreamReader(info.Stream);
                     string content = sReader.ReadToEnd();
                     content = content.Replace("bgColor", bgColor).Replace("fgColor", fgColor).Replace("accentColor", accentColor);
                     var writer = new StreamWriter(file);
@@ -395,7 +393,8 @@ namespace EvsaVia
                 var directoryName = Path.GetDirectoryName(target);
                 if (!storage.DirectoryExists(directoryName))
                     storage.CreateDirectory(directoryName);
-                using (var file = storage.OpenFile(target, FileMode.OpenOrCreate, FileAccess.Write))
+                using (var file = storage.OpenFile(target, FileMode.Create, FileAccess.Write))
+                using (info.Stream)
                 {
                     info.Stream.CopyTo(file);
                     file.Flush();

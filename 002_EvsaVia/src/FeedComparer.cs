@@ -31,8 +31,9 @@ namespace EvsaVia
 
       if (x == null || y == null)
         return false;
-      // Two items with a null Guid compare equal here, while their hash codes come from Title and
-      // Summary, so they still land in separate buckets when those differ.
+      // Items without a Guid compare by Title plus Summary, as their hash codes do.
+      if (x.Guid == null && y.Guid == null)
+        return x.Title + x.Summary == y.Title + y.Summary;
       return x.Guid == y.Guid;
       }
 

@@ -219,9 +219,18 @@ namespace EvsaVia
 					{
 						using (var stream = store.OpenFile("feed.rss", FileMode.Open))
 						{
-							ParseStream(callback, stream);
+							try
+							{
+								ParseStream(callback, stream);
+							}
+							catch
+							{
+								callback.BeginInvokeOnUIDispatcher(null);
+							}
 						}
 					}
+					else
+						callback.BeginInvokeOnUIDispatcher(null);
 				}
 			};
 			a.QueueUserWorkItem();
@@ -254,7 +263,8 @@ namespace EvsaVia
 
 			try
 			{
-				return await FeedManager.ParseStreamAsync(stream);
+				using (stream)
+					return await FeedManager.ParseStreamAsync(stream);
 			}
 			catch
 			{
@@ -291,8 +301,8 @@ namespace EvsaVia
 					{
 						try
 						{
-							var response = req.EndGetResponse(iasyncresult);
-							ParseStream(items => callback(items, null), response.GetResponseStream());
+							using (var response = req.EndGetResponse(iasyncresult))
+								ParseStream(items => callback(items, null), response.GetResponseStream());
 						}
 						catch (Exception ex)
 						{
@@ -314,10 +324,10 @@ namespace EvsaVia
 			Tuple<Item, ItemSummary>[] merged;
 
 			if (items2 == null)
-				return null;
+				return items1;
 
 			if (items1 == null)
-				return null;
+				return items2;
 
 			merged = items1.Concat(items2.Where(i => !items1.Any(a => a.Item1.Guid == i.Item1.Guid))).ToArray();
 
@@ -329,10 +339,10 @@ namespace EvsaVia
 			FeedManager.LoadFeedFromLocalStorage(localFeed => callback(FeedManager.MergeFeeds(remoteFeed, localFeed)));
 		}
 
-		public static async Task MergeFeedsAsync(Tuple<Item, ItemSummary>[] remoteFeed)
+		public static async Task<Tuple<Item, ItemSummary>[]> MergeFeedsAsync(Tuple<Item, ItemSummary>[] remoteFeed)
 		{
 			var localFeed = await LoadFeedFromLocalStorageAsync();
-			FeedManager.MergeFeeds(remoteFeed, localFeed);
+			return FeedManager.MergeFeeds(remoteFeed, localFeed);
 		}
 
 		#endregion Merge
@@ -405,16 +415,19 @@ namespace EvsaVia
 		{
 			var fullpath = GetStoreFullPath(Path.Combine(item.Id.ToString(), "rss"));
 
-			tempElements.RemoveAll(a => a.Item2.Target == null);//remove dead elements from WeakReference
-			var temp = tempElements.FirstOrDefault(a => fullpath == a.Item1);
 			Item content = null;
-			if (temp != null)
-				content = temp.Item2.Target as Item;
-			if (content != null)
-				return content;
+			lock (tempElements)
+			{
+				tempElements.RemoveAll(a => a.Item2.Target == null);//remove dead elements from WeakReference
+				var temp = tempElements.FirstOrDefault(a => fullpath == a.Item1);
+				if (temp != null)
+					content = temp.Item2.Target as Item;
+				if (content != null)
+					return content;
 
-			if (temp != null)
-				tempElements.Remove(temp);
+				if (temp != null)
+					tempElements.Remove(temp);
+			}
 
 			if (!store.FileExists(fullpath))
 			{
@@ -442,7 +455,8 @@ namespace EvsaVia
 				}
 			}
 
-			tempElements.Add(Tuple.Create(fullpath, new WeakReference(content)));
+			lock (tempElements)
+				tempElements.Add(Tuple.Create(fullpath, new WeakReference(content)));
 			return content;
 		}
 
@@ -453,7 +467,7 @@ namespace EvsaVia
 
 		public static void ReadItemStoreAsync(Action<ItemStore, Exception> callback)
 		{
-			lock (lockStore)
+			lock (lockSaveItemStore)
 			{
 				if (store.FileExists("itemstore"))
 				{
@@ -479,7 +493,7 @@ namespace EvsaVia
 
 		public static void ReadRssStore(Action<RssStore, Exception> callback)
 		{
-			lock (lockStore)
+			lock (lockSaveItemStore)
 			{
 				if (store.FileExists(rssStoreFileName))
 				{
@@ -505,7 +519,7 @@ namespace EvsaVia
 
 		public static async Task<RssStore> ReadRssStoreAsync()
 		{
-			lock (lockStore)
+			lock (lockSaveItemStore)
 			{
 				if (store.FileExists(rssStoreFileName))
 				{
@@ -537,7 +551,7 @@ namespace EvsaVia
 					var serializer = TypeModel.Create();
 					serializer.Serialize(fs, item);
 					// see http://stackoverflow.com/questions/4230790/problems-encountered-when-reading-a-serialized-xml-isolatedstoragefilestream
-					fs.SetLength(fs.Length);
+					fs.SetLength(fs.Position);
 				}
 			}
 		}
@@ -605,7 +619,7 @@ namespace EvsaVia
 		public static string StripHtml(string html)
 		{
 			html = html.Replace("\n", string.Empty);
-			html = Regex.Replace(html, "(\\<br\\s*\\?\\>|\\</p\\>)\\s*", "\n", RegexOptions.Singleline);
+			html = Regex.Replace(html, "(\\<br\\s*/?\\>|\\</p\\>)\\s*", "\n", RegexOptions.Singleline);
 			html = Regex.Replace(html, "\\<[^\\>]*\\>", string.Empty, RegexOptions.Singleline).TrimStart();
 
 			//this is needed > as &gt; in titles
@@ -667,7 +681,7 @@ namespace EvsaVia
 			if (link != null)
 				item.CommentApiRss = (string)link.Attribute("href");
 
-			summary.Summary = StripHtml(item.Description ?? item.Content).Replace("\n", " ");
+			summary.Summary = StripHtml(item.Description ?? item.Content ?? string.Empty).Replace("\n", " ");
 			var sumwords = summary.Summary.Split(new[] { ' ', '\u00A0', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 			summary.Summary = string.Join(" ", sumwords.Take(25).ToArray()) + (sumwords.Length > 25 ? "..." : null);
 
@@ -731,7 +745,7 @@ namespace EvsaVia
 			item.CommentApiRss = (string)node.Element(XName.Get("commentRss", wfwNamespace));
 			item.CommentApiPostUri = (string)node.Element(XName.Get("comment", wfwNamespace));
 
-			summary.Summary = StripHtml(item.Description ?? item.Content).Replace("\n", " ");
+			summary.Summary = StripHtml(item.Description ?? item.Content ?? string.Empty).Replace("\n", " ");
 			var sumwords = summary.Summary.Split(new[] { ' ', '\u00A0', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 			summary.Summary = string.Join(" ", sumwords.Take(25).ToArray()) + (sumwords.Length > 25 ? "..." : null);
 			#region attachments
@@ -1051,7 +1065,7 @@ namespace EvsaVia
 			Attachment existingAttachment = null;
 			int i;
 
-			var src = link.Value;
+			var src = string.Format("http://www.dailymotion.com/thumbnail/video/{0}", match.Groups["id"].Value);
 			lock (item)
 			{
 				{
@@ -1068,7 +1082,7 @@ namespace EvsaVia
 					{
 						existingAttachment = new Attachment
 						{
-							Link = string.Format("http://www.dailymotion.com/thumbnail/video/{0}", match.Groups["id"].Value),
+							Link = src,
 							Type = AttachmentType.Youtube,
 							IsolatedStoragePath = Path.Combine(GetAttachmentsPath(item), "att" + item.Attachments.Count),
 							State = AttachmentDownloadState.ToDownload,
@@ -1139,7 +1153,7 @@ namespace EvsaVia
 			Attachment existingAttachment = null;
 			int i;
 
-			var src = link.Value;
+			var src = string.Format("http://img.youtube.com/vi/{0}/0.jpg", match.Groups["id"].Value);
 			lock (item)
 			{
 				{
@@ -1156,7 +1170,7 @@ namespace EvsaVia
 					{
 						existingAttachment = new Attachment
 						{
-							Link = string.Format("http://img.youtube.com/vi/{0}/0.jpg", match.Groups["id"].Value),
+							Link = src,
 							Type = AttachmentType.Youtube,
 							IsolatedStoragePath = Path.Combine(GetAttachmentsPath(item), "att" + item.Attachments.Count),
 							State = AttachmentDownloadState.ToDownload,

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.IO.IsolatedStorage;
 using EvsaVia.Analytics;
@@ -29,8 +30,18 @@ namespace EvsaVia.Tests
             {
                 Assert.True(store.FileExists("Assets/post.js"));
                 Assert.True(store.FileExists("Assets/ShadowedPlayButton.png"));
-                using (var reader = new StreamReader(store.OpenFile("Assets/empty.html", FileMode.Open)))
-                    Assert.Contains("body { background: #000000; color: #FFFFFF; }\n        a { color: #1BA1E2; }", reader.ReadToEnd().Replace("\r", ""));
+                Func<string> page = () =>
+                {
+                    using (var reader = new StreamReader(store.OpenFile("Assets/empty.html", FileMode.Open)))
+                        return reader.ReadToEnd();
+                };
+                var written = page();
+                Assert.Contains("body { background: #000000; color: #FFFFFF; }\n        a { color: #1BA1E2; }", written.Replace("\r", ""));
+
+                // Written again with shorter colours, nothing of the longer file stays behind.
+                App.SaveAssetsToStorage("#000000000000", "#FFFFFFFFFFFF", "#1BA1E21BA1E2");
+                App.SaveAssetsToStorage("#000000", "#FFFFFF", "#1BA1E2");
+                Assert.Equal(written, page());
             }
         }
     }

@@ -325,7 +325,8 @@ namespace EvsaVia.Model
 
             if (resource != null)
             {
-                return ReadStream(resource.Stream);
+                using (resource.Stream)
+                    return ReadStream(resource.Stream);
             }
 
             return null;
