@@ -249,33 +249,36 @@ namespace EvsaVia
 					{
 						IsDownloadingFiles = true;
 						ItemSummary prioritaryAttachment = null;
-						// Priority order: newest pending item of the feed being viewed, then
-						// newest item in the viewed category, then newest pending item overall.
-						if (!string.IsNullOrEmpty(Prioritizer.RssName) &&
-							ApplicationViewModel.Instance.RssStore.ItemStores.Any(a => a.Name == Prioritizer.RssName))
+						lock (downloadList)
 						{
-							var store = ApplicationViewModel.Instance.RssStore.ItemStores.First(a => a.Name == Prioritizer.RssName);
-							if (store != null &&
-								store.Items.Any(a => downloadList.Contains(a)))
+							// Priority order: newest pending item of the feed being viewed, then
+							// newest item in the viewed category, then newest pending item overall.
+							if (!string.IsNullOrEmpty(Prioritizer.RssName) &&
+								ApplicationViewModel.Instance.RssStore.ItemStores.Any(a => a.Name == Prioritizer.RssName))
+							{
+								var store = ApplicationViewModel.Instance.RssStore.ItemStores.First(a => a.Name == Prioritizer.RssName);
+								if (store != null &&
+									store.Items.Any(a => downloadList.Contains(a)))
+									prioritaryAttachment =
+										downloadList.OrderByDescending(a => a.PubDate).First(a => store.Items.Contains(a));
+								else
+									prioritaryAttachment = downloadList.OrderByDescending(a => a.PubDate).First();
+							}
+							else if (!string.IsNullOrEmpty(Prioritizer.Category) &&
+								downloadList.Any(a => a.Categories != null && a.Categories.Contains(Prioritizer.Category, StringComparer.OrdinalIgnoreCase)))
+							{
 								prioritaryAttachment =
-									downloadList.OrderByDescending(a => a.PubDate).First(a => store.Items.Contains(a));
+									downloadList.OrderByDescending(a => a.PubDate)
+											.First(
+												a =>
+												a.Categories != null &&
+												a.Categories.Contains(Prioritizer.Category, StringComparer.OrdinalIgnoreCase));
+							}
 							else
-								prioritaryAttachment = downloadList.OrderByDescending(a => a.PubDate).First();
-						}
-						else if (!string.IsNullOrEmpty(Prioritizer.Category) &&
-							downloadList.Any(a => a.Categories != null && a.Categories.Contains(Prioritizer.Category, StringComparer.OrdinalIgnoreCase)))
-						{
-							prioritaryAttachment =
-								downloadList.OrderByDescending(a => a.PubDate)
-										.First(
-											a =>
-											a.Categories != null &&
-											a.Categories.Contains(Prioritizer.Category, StringComparer.OrdinalIgnoreCase));
-						}
-						else
-						{
-							prioritaryAttachment =
-								downloadList.OrderByDescending(a => a.PubDate).First();
+							{
+								prioritaryAttachment =
+									downloadList.OrderByDescending(a => a.PubDate).First();
+							}
 						}
 
 						downloadingItem = Tuple.Create(await FeedManager.ReadItemAsync(prioritaryAttachment),
@@ -288,19 +291,23 @@ namespace EvsaVia
 						while (firstAttachment != null && cancelSource != null && !cancelSource.IsCancellationRequested)
 						{
 							CurrentDownloadingItem = Tuple.Create(downloadingItem.Item1, firstAttachment);
+							// StartTimer may replace the source during the download; an attachment
+							// cancelled by the old one stays to download and is tried again unless
+							// the current source is cancelled too.
+							var attachmentCancelSource = cancelSource;
 							Exception e =
 								await
 								AttachmentDownloader.DownloadAttachmentAsync(downloadingItem.Item2, downloadingItem.Item1,
 																			 firstAttachment,
-																			 cancelSource.Token);
+																			 attachmentCancelSource.Token);
 							if (e != null)
 							{
-								if (cancelSource != null && !cancelSource.IsCancellationRequested)
+								if (!attachmentCancelSource.IsCancellationRequested)
 								{
 									firstAttachment.State = AttachmentDownloadState.Error;
 									rssStore.IsDirty = true;
 								}
-								else
+								else if (cancelSource.IsCancellationRequested)
 									return;
 							}
 							else
@@ -331,15 +338,19 @@ namespace EvsaVia
 
 						// Only removed when not cancelled, so Start can find and re-enqueue the
 						// item later.
-						if (cancelSource != null && !cancelSource.IsCancellationRequested)
-							downloadList.Remove(prioritaryAttachment);
-						RemainingDownloads = downloadList.Count;
+						lock (downloadList)
+						{
+							if (cancelSource != null && !cancelSource.IsCancellationRequested)
+								downloadList.Remove(prioritaryAttachment);
+							RemainingDownloads = downloadList.Count;
+						}
 						downloadingItem = null;
 						rssStore.IsDirty = true;
 					}
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
+					ApplicationViewModel.Instance.Stats.ErrorTriggered(ex.ToString());
 				}
 			}
 			finally
@@ -375,13 +386,15 @@ namespace EvsaVia
 
 		private async void LoadNewFeeds(object state)
 		{
+			// Only the tick that started the refresh ends it; a skipped tick leaves it running.
+			var refreshing = false;
 			try
 			{
 				if (!IsRefreshingFeed && Configuration.Instance.RssFeeds != null)
 				{
 					if (ApplicationViewModel.Instance.IsOnline)
 					{
-						IsRefreshingFeed = true;
+						IsRefreshingFeed = refreshing = true;
 						foreach (var rssFeed in Configuration.Instance.RssFeeds)
 						{
 							var store = rssStore.ItemStores.FirstOrDefault(a => a.Name == rssFeed.Name);
@@ -489,7 +502,8 @@ namespace EvsaVia
 			}
 			finally
 			{
-				IsRefreshingFeed = false;
+				if (refreshing)
+					IsRefreshingFeed = false;
 			}
 		}
 

@@ -1,6 +1,12 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using EvsaVia.Model;
 using System.Windows;
 using EvsaVia.Views;
@@ -61,6 +67,65 @@ namespace EvsaVia.Tests
 
             Assert.Equal(new[] { "Recent" }, store.ItemStores[0].Items.Select(i => i.Title));
             WaitFor(() => !FeedManager.Store.DirectoryExists(FeedManager.GetStoreFullPath(old)));
+        }
+
+        [Fact]
+        public void ATickDuringARefreshLeavesItRunning()
+        {
+            UseFeeds(new Uri("http://test.example/slow.rss"));
+            // A proxy that answers nothing holds the refresh on its feed.
+            var held = new TcpListener(IPAddress.Loopback, 0);
+            held.Start();
+            var proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)held.LocalEndpoint).Port);
+            try
+            {
+                OnUI(() => App.RssStore = new RssStore { Version = "4" });
+                WaitFor(() => held.Pending());
+                OnUI(() => App.DownloadManager.Refresh());
+                Thread.Sleep(1000);
+                Assert.True(App.DownloadManager.IsRefreshingFeed);
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+                held.Stop();
+            }
+            WaitFor(() => MessageBox.Shown.Count == 1);
+            Assert.Equal(new[] { Resx.Instance.Error_WrongUrl }, TakeMessages());
+        }
+
+        [Fact]
+        public async Task APictureCancelledByATimerRestartIsDownloadedAfterwards()
+        {
+            UseFeeds(new Uri("http://test.example/1.rss"));
+            var summary = (await FeedManager.ParseStreamAsync(new MemoryStream(Encoding.UTF8.GetBytes(
+                Rss(RssItem("Held", DateTime.Now, description: "&lt;img src='http://news.example/images/photo.png'/&gt;"))))))[0].Item2;
+            var store = new RssStore { Version = "4", LastCheck = DateTime.Now };
+            store.ItemStores.Add(new ItemStore { Name = "Feed 1", LastCheck = DateTime.Now });
+            store.ItemStores[0].Items.Add(summary);
+            var held = new TcpListener(IPAddress.Loopback, 0);
+            held.Start();
+            var proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)held.LocalEndpoint).Port);
+            try
+            {
+                OnUI(() => App.RssStore = store);
+                WaitFor(() => held.Pending());
+                OnUI(() =>
+                {
+                    App.DownloadManager.StopTimer();
+                    WebRequest.DefaultWebProxy = proxy;
+                    App.DownloadManager.StartTimer();
+                });
+                WaitUntilOffline(store, 1);
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+                held.Stop();
+            }
+            Assert.True(FeedManager.Store.FileExists(FeedManager.ReadItem(summary).Attachments.Single().IsolatedStoragePath));
         }
 
         [Fact]

@@ -27,15 +27,15 @@ namespace EvsaVia.Core
                 var request = (HttpWebRequest)WebRequest.Create(attachment.Link);
                 request.AllowReadStreamBuffering = true;
 
-                var registration = token.Register(request.Abort);
+                using var registration = token.Register(request.Abort);
 
                 var responseTask = Task<WebResponse>.Factory.FromAsync(request.BeginGetResponse, request.EndGetResponse, request);
 
-                if (token.IsCancellationRequested) return null;
+                if (token.IsCancellationRequested) return new OperationCanceledException(token);
 
                 var response = await responseTask;
 
-                if (token.IsCancellationRequested) return null;
+                if (token.IsCancellationRequested) return new OperationCanceledException(token);
 
                 attachment.MimeType = response.ContentType;
                 attachment.Size = (int)response.ContentLength;
