@@ -36,6 +36,19 @@ namespace EvsaVia.Tests
             Assert.Equal(HitType.PageView, events[1].HitType);
             Assert.Equal("8c5d4a1e-3b7f-4e2a-9d61-5f0c2b7a9e13/EvsaVia/Views/Posts.xaml?action=all", events[1].NavigationState);
             Assert.Equal("8c5d4a1e-3b7f-4e2a-9d61-5f0c2b7a9e13/EvsaVia/Views/Main.xaml", events[1].Referrer);
+
+            // Without a title, the title segment is a space, as for actions.
+            var title = Configuration.Instance.Title;
+            Configuration.Instance.Title = null;
+            try
+            {
+                App.Stats.LogNavigate(Tuple.Create(new Uri("/Views/Main.xaml", UriKind.Relative), new Uri("/Views/Tweets/Tweets.xaml", UriKind.Relative)));
+            }
+            finally
+            {
+                Configuration.Instance.Title = title;
+            }
+            Assert.Equal("8c5d4a1e-3b7f-4e2a-9d61-5f0c2b7a9e13/%20/Views/Tweets/Tweets.xaml", collector.Events.Last().NavigationState);
         }
 
         static XElement[] SavedErrors()
@@ -63,7 +76,8 @@ namespace EvsaVia.Tests
                 Configuration.Instance.StatsErrorUrl = errorUrl;
                 Phone.Launch();
 
-                WaitFor(() => Directory.Exists(received) && Directory.GetFiles(received).Length == 1);
+                // The stand-in may still be writing the posted file.
+                WaitFor(() => Directory.Exists(received) && Directory.GetFiles(received).Length == 1 && new FileInfo(Directory.GetFiles(received)[0]).Length > 0);
                 var sent = XDocument.Load(Directory.GetFiles(received).Single()).Root;
                 Assert.Equal("true", (string)sent.Attribute("IsTest"));
                 Assert.StartsWith("System.InvalidOperationException: first failure", (string)sent.Element("error").Attribute("Message"));

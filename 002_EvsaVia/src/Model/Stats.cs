@@ -174,7 +174,7 @@ namespace EvsaVia.Model
 
         /// <summary>
         /// Item1 is the page navigated from and becomes the referrer; Item2 is the page navigated
-        /// to. Unlike ActionTriggered, a null Title is not replaced here.
+        /// to. As in ActionTriggered, a null Title is replaced by a single space.
         /// </summary>
         public void LogNavigate(Tuple<Uri, Uri> navigationLog)
         {
@@ -184,8 +184,8 @@ namespace EvsaVia.Model
                                  {
                                      AppName = Configuration.Instance.AppId,
                                      HitType = HitType.PageView,
-                                     NavigationState = ProductId + "/" + Uri.EscapeUriString(Configuration.Instance.Title) + "/" + Convert.ToString(navigationLog.Item2).TrimStart('/'),
-                                     Referrer = ProductId + "/" + Uri.EscapeUriString(Configuration.Instance.Title) + "/" + Convert.ToString(navigationLog.Item1).TrimStart('/')
+                                     NavigationState = ProductId + "/" + Uri.EscapeUriString(Configuration.Instance.Title ?? " ") + "/" + Convert.ToString(navigationLog.Item2).TrimStart('/'),
+                                     Referrer = ProductId + "/" + Uri.EscapeUriString(Configuration.Instance.Title ?? " ") + "/" + Convert.ToString(navigationLog.Item1).TrimStart('/')
                                  };
             Log(analyticsEvent);
         }
@@ -205,9 +205,12 @@ namespace EvsaVia.Model
                     {
                         stats.Add(Clone(stat));
                     }
-                    foreach (var error in errorsTemp)
+                    lock (errorsTemp)
                     {
-                        errors.Add(Clone(error));
+                        foreach (var error in errorsTemp)
+                        {
+                            errors.Add(Clone(error));
+                        }
                     }
                     doc.Save(fileStream);
                     // OpenOrCreate keeps old bytes, so the file is truncated to what was just
