@@ -29,7 +29,8 @@ namespace EvsaVia
             var urls = Regex.Matches(content, @"""(?<url>http://[^""]*?(?<width>\d+)x(?<height>\d+)[^""]*?\.mp4[^""]*?)""")
                 .OfType<Match>();
 
-            var resultDictionnary = urls.ToDictionary(a => int.Parse(a.Groups["width"].Value), a => new Uri(a.Groups["url"].Value, UriKind.Absolute));
+            // The first address of each width is kept.
+            var resultDictionnary = urls.GroupBy(a => int.Parse(a.Groups["width"].Value)).ToDictionary(a => a.Key, a => new Uri(a.First().Groups["url"].Value, UriKind.Absolute));
             return resultDictionnary;
         }
 

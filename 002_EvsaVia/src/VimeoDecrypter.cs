@@ -51,11 +51,11 @@ namespace EvsaVia
                     var formatsArray = formats.Replace("\"", string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var format in formatsArray)
                     {
-                        linksDictionary.Add(
+                        linksDictionary[
                             format.Equals("mobile", StringComparison.OrdinalIgnoreCase) ? 1 :
                             format.Equals("sd", StringComparison.OrdinalIgnoreCase) ? 2 :
-                            format.Equals("hd", StringComparison.OrdinalIgnoreCase) ? 3 : 4,
-                            new Uri(string.Format(baseRequestUrl, format, id, timestamp, signature)));
+                            format.Equals("hd", StringComparison.OrdinalIgnoreCase) ? 3 : 4] =
+                            new Uri(string.Format(baseRequestUrl, format, id, timestamp, signature));
                     }
                 }
             }

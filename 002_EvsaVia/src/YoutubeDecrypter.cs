@@ -14,7 +14,7 @@ namespace EvsaVia
     /// </summary>
     public static class YoutubeDecrypter
     {
-        static Regex utfEncoding = new Regex(@"\\u(?<hexa>\d{4,4})", RegexOptions.Singleline | RegexOptions.ExplicitCapture | RegexOptions.IgnoreCase);
+        static Regex utfEncoding = new Regex(@"\\u(?<hexa>[0-9a-f]{4,4})", RegexOptions.Singleline | RegexOptions.ExplicitCapture | RegexOptions.IgnoreCase);
         /// <summary>
         /// Only these format codes are kept; entries with any other code are discarded.
         /// </summary>
@@ -90,12 +90,15 @@ namespace EvsaVia
             req.CookieContainer = new CookieContainer();
             req.CookieContainer.Add(new Uri("http://www.youtube.com"), new Cookie("PREF", "f2=40000000"));
             req.UserAgent = "Wget/1.12";
-            var response = await req.GetResponseAsync();
-
-            var stream = response.GetResponseStream();
-            var reader = new StreamReader(stream);
-            var result = reader.ReadToEnd();
-            return DecryptHtml(result);
+            using (var response = await req.GetResponseAsync())
+            {
+                var stream = response.GetResponseStream();
+                using (var reader = new StreamReader(stream))
+                {
+                    var result = reader.ReadToEnd();
+                    return DecryptHtml(result);
+                }
+            }
         }
 
         static string RemoveUtf8(string value)
@@ -104,9 +107,9 @@ namespace EvsaVia
             {
                 var hexa = m.Groups["hexa"].Value;
                 byte[] toChar = new byte[2] { byte.Parse(hexa.Substring(0, 2), System.Globalization.NumberStyles.HexNumber), byte.Parse(hexa.Substring(2, 2), System.Globalization.NumberStyles.HexNumber) };
-                if (toChar[0] == 0)
+                if (toChar[0] == 0 && toChar[1] < 0x80)
                     return Encoding.UTF8.GetString(toChar, 1, 1);
-                return Encoding.UTF8.GetString(toChar, 0, 2);
+                return Encoding.BigEndianUnicode.GetString(toChar, 0, 2);
             });
         }
     }

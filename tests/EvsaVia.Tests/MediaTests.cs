@@ -1,9 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using EvsaVia.Model;
 using EvsaVia.Views;
 using EvsaVia.Views.Video;
+using Microsoft.SilverlightMediaFramework.Core;
 using Microsoft.Xna.Framework.Media;
 using Xunit;
 
@@ -65,6 +67,29 @@ namespace EvsaVia.Tests
             var direct = new VideoViewModel();
             direct.LoadDirectUrl("http://video.example/direct.mp4");
             Assert.Equal(new Uri("http://video.example/direct.mp4"), direct.Source);
+        }
+
+        [Fact]
+        public void TheVideoPageReadsEscapedAddressesAndRepeatedSizes()
+        {
+            File.WriteAllText(Path.Combine(Fixture.WebData, "www.youtube.com", "watch?v=escaped"),
+                "<script>var args = {\"fmt_stream_map\": \"18|http:\\/\\/video.example\\/v18.mp4?itag\\u003d18\", \"length_seconds\": \"1\"};</script>");
+            File.WriteAllText(Path.Combine(Fixture.WebData, "www.dailymotion.com", "video", "twice"),
+                "<script>so.addVariable(\"sequence\",  \"" + Uri.EscapeDataString("\"http://video.example/a-320x240.mp4\",\"http://video.example/b-320x180.mp4\"") + "\");</script>");
+
+            Assert.Equal("http://video.example/v18.mp4?itag=18", Video(vm => vm.LoadYoutube("escaped")).Source.ToString());
+            Assert.Equal("http://video.example/a-320x240.mp4", Video(vm => vm.LoadDailymotion("twice")).Source.ToString());
+        }
+
+        [Fact]
+        public void AVideoThatFailsToPlayShowsTheFailedText()
+        {
+            var vm = new VideoViewModel { Player = new SMFPlayer() };
+            var failed = (EventHandler<CustomEventArgs<Exception>>)typeof(SMFPlayer).GetField("MediaFailed", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(vm.Player);
+            failed(vm.Player, new CustomEventArgs<Exception>(new Exception("cannot open")));
+
+            Assert.False(vm.IsLoading);
+            Assert.Equal(Resx.Instance.Video_MediaFailed, vm.Message);
         }
 
         [Fact]

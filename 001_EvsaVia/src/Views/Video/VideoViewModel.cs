@@ -51,6 +51,12 @@ namespace EvsaVia.Views.Video
             {
                 if (player != value)
                 {
+                    if (player != null)
+                    {
+                        player.PlayStateChanged -= player_PlayStateChanged;
+                        player.MediaOpened -= player_MediaOpened;
+                        player.MediaFailed -= player_MediaFailed;
+                    }
                     player = value;
                     PlayerChanged();
                 }
@@ -107,13 +113,14 @@ namespace EvsaVia.Views.Video
 
         public void LoadDailymotion(string id)
         {
-            // IsLoading is set before the connectivity check, so when offline this returns with
-            // IsLoading still true and only Message set.
+            // IsLoading is set before the connectivity check and cleared again when offline, with
+            // only Message set.
             IsLoading = true;
             Provider = VideoProvider.Dailymotion;
 
             if (!ApplicationViewModel.Instance.IsOnline)
             {
+                IsLoading = false;
                 Message = Resx.Instance.Video_NoConnection;
                 return;
             }
@@ -130,6 +137,7 @@ namespace EvsaVia.Views.Video
 
             if (!ApplicationViewModel.Instance.IsOnline)
             {
+                IsLoading = false;
                 Message = Resx.Instance.Video_NoConnection;
                 return;
             }
@@ -146,6 +154,7 @@ namespace EvsaVia.Views.Video
 
             if (!ApplicationViewModel.Instance.IsOnline)
             {
+                IsLoading = false;
                 Message = Resx.Instance.Video_NoConnection;
                 return;
             }
@@ -182,11 +191,11 @@ namespace EvsaVia.Views.Video
             IsLoading = false;
 
             // An Ethernet interface type selects the Video_ZuneConnected text. Any other type
-            // shows the exception's stack trace.
+            // shows the Video_MediaFailed text.
             if (NetworkInterface.NetworkInterfaceType == NetworkInterfaceType.Ethernet)
                 Message = Resx.Instance.Video_ZuneConnected;
             else
-                Message = e.Value.StackTrace.ToString();
+                Message = Resx.Instance.Video_MediaFailed;
         }
 
         private void player_MediaOpened(object sender, EventArgs e)
@@ -224,10 +233,11 @@ namespace EvsaVia.Views.Video
 
         private void SelectSource(Dictionary<int, Uri> uris)
         {
-            // Connectivity is checked again when results arrive. With no interface, only Message
-            // is set, and Source and IsLoading stay as they were.
+            // Connectivity is checked again when results arrive. With no interface, loading ends
+            // with only Message set, and Source stays as it was.
             if (NetworkInterface.NetworkInterfaceType == NetworkInterfaceType.None)
             {
+                IsLoading = false;
                 Message = Resx.Instance.Video_NoConnection;
                 return;
             }
