@@ -129,13 +129,15 @@ namespace EvsaVia
 			if (store.FileExists(tweetStoreName)) {
 				// FileShare.ReadWrite lets a save open the file while this read still holds it.
 				using (IsolatedStorageFileStream file = store.OpenFile(tweetStoreName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
+					TweetStore tweetStore;
 					try {
 						TypeModel ser = TypeModel.Create();
-						var tweetStore = (TweetStore) ser.Deserialize(file, null, typeof (TweetStore));
-						callback(tweetStore, null);
+						tweetStore = (TweetStore) ser.Deserialize(file, null, typeof (TweetStore));
 					} catch (Exception ex) {
 						callback(null, ex);
+						return;
 					}
+					callback(tweetStore, null);
 				}
 			} else {
 				// A missing store file is not an error; it yields an empty store.

@@ -84,10 +84,19 @@ namespace EvsaVia.Analytics
           var u = src.UriSource;
           if (u != null)
             {
-            // The tracking image's address is requested directly, and the response is ignored,
-            // because the image is never shown on screen.
+            // The tracking image's address is requested directly, and the response is closed
+            // unread, because the image is never shown on screen.
             var web = WebRequest.CreateHttp (u);
-            web.BeginGetResponse (obj => { }, null);
+            web.BeginGetResponse (obj =>
+              {
+              try
+                {
+                web.EndGetResponse (obj).Close ();
+                }
+              catch (WebException)
+                {
+                }
+              }, null);
             }
           // Clearing the source makes sure a later event reads only its own new address and never
           // resends the previous one.
