@@ -89,6 +89,29 @@ namespace EvsaVia.Tests
         }
 
         [Fact]
+        public void NewPostsJoinTheOpenPostsPageWithoutFeedTabsWhenFeedsAreHidden()
+        {
+            UseFeeds(Fixture.Serve("later.rss", Rss(RssItem("Later", DateTime.Now))));
+            Configuration.Instance.DisplayFeeds = false;
+            var store = new RssStore { Version = "4", LastCheck = DateTime.Now };
+            OnUI(() => App.RssStore = store);
+            var vm = new PostsViewModel { State = new Dictionary<string, object>() };
+            OnUI(() =>
+            {
+                vm.InitItemCollection();
+                vm.LoadTitle();
+                vm.Load("all");
+            });
+
+            OnUI(() => App.DownloadManager.Refresh());
+            WaitUntilOffline(store, 1);
+            WaitFor(() => vm.All.Any());
+
+            Assert.Equal(new[] { Resx.Instance.Today.ToUpper() + ": Later" }, Titles(vm.All));
+            Assert.Equal(3, vm.ItemsCollection.Count);
+        }
+
+        [Fact]
         public void ThePostPageReadsThePostStepsThroughTheListAndOpensLinks()
         {
             var store = Refresh(5);

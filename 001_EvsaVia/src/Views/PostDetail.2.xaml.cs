@@ -507,7 +507,7 @@ namespace EvsaVia.Views
 
         internal void Load(ItemSummary item, ItemSummary[] items, string action, string category, string rssFeed)
         {
-            Id = id;
+            Id = item.Id.ToString();
             this.category = category;
             this.action = action;
             this.rssFeed = rssFeed;
@@ -741,7 +741,12 @@ namespace EvsaVia.Views
                 // SelectedItem is only set after the asynchronous read finishes, so HtmlSourceUri
                 // and SelectedIndex are updated after it; until then HtmlSourceUri is built from
                 // Id.
-                this.SelectedItem = await FeedManager.ReadItemAsync(this.SelectedItemSummary);
+                var summary = this.SelectedItemSummary;
+                var selectedItem = await FeedManager.ReadItemAsync(summary);
+                // A later selection made during the read wins; this stale read is dropped.
+                if (summary != this.SelectedItemSummary)
+                    return;
+                this.SelectedItem = selectedItem;
                 this.RaisePropertyChanged(n => HtmlSourceUri);
                 
                 // SelectedIndex is set after the item is loaded, and its setter requeries

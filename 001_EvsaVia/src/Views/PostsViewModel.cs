@@ -639,9 +639,9 @@ namespace EvsaVia.Views
                         currentRead.Insert(index, new PostRow { Item1 = item });
                     }
 
-                    // On the unfiltered page, each new post also goes to its feed's tab, which is
-                    // created on first use with an empty collection.
-                    if (string.IsNullOrEmpty(this.category) && string.IsNullOrEmpty(this.rssFeed))
+                    // On the unfiltered page with feeds displayed, each new post also goes to its
+                    // feed's tab, which is created on first use with an empty collection.
+                    if (string.IsNullOrEmpty(this.category) && string.IsNullOrEmpty(this.rssFeed) && Configuration.Instance.DisplayFeeds)
                     {
                         var currentPivot = this.ItemsCollection.FirstOrDefault(d => d.Title == item.RssFeedName);
                         if (currentPivot == null)
