@@ -158,7 +158,7 @@ namespace EvsaVia.Controls {
 						// Scales by ImageRatio only when the result stays at least minImageSide;
 						// otherwise the longer side is set to minImageSide, e.g. 40x10 becomes
 						// 20x5.
-						if (image.Width * ImageRatio >= minImageSide && image.Height >= minImageSide ) {
+						if (image.Width * ImageRatio >= minImageSide && image.Height * ImageRatio >= minImageSide ) {
 							image.Width *= ImageRatio;
 							image.Height *= ImageRatio;
 						}
@@ -175,8 +175,8 @@ namespace EvsaVia.Controls {
 					}
 
 					if(image.Width>maximumSize.Width) {
+						image.Height *=maximumSize.Width/image.Width;
 						image.Width=maximumSize.Width;
-						image.Height *=maximumSize.Width/img.Width;
 					}
 				}
 				SetTextElement(image, img);
@@ -252,7 +252,7 @@ namespace EvsaVia.Controls {
 							left = GetLeft(top, leftRects);
 							break;
 						case HorizontalAlignment.Right:
-							newImageRect.X = maximumRight - image.Width;
+							newImageRect.X = maximumRight - newImageRect.Width;
 							rightRects.Add(newImageRect);
 							break;
 						case HorizontalAlignment.Center:

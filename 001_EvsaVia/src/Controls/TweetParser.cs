@@ -35,13 +35,10 @@ namespace EvsaVia.Controls
                     TextElementCollection<Inline>.SetParent(innerRun, hyperlink);
                     hyperlink.Inlines.Add(innerRun);
                     paragraph.Inlines.Add(hyperlink);
-                    // A new plain run is started only if the current one has text, so empty runs
-                    // do not pile up between adjacent links.
-                    if(run.Text != null)
-                    {
-                        run = new Run();
-                        paragraph.Inlines.Add(run);
-                    }
+                    // A new plain run follows every link, so the words after it stay after it,
+                    // starting with the space that separates them from the link.
+                    run = new Run {Text = " "};
+                    paragraph.Inlines.Add(run);
                 }
                 else if(linkToken.StartsWith("@") && linkToken.Length > 1)
                 {
@@ -50,11 +47,8 @@ namespace EvsaVia.Controls
                     TextElementCollection<Inline>.SetParent(innerRun, hyperlink);
                     hyperlink.Inlines.Add(innerRun);
                     paragraph.Inlines.Add(hyperlink);
-                    if(run.Text != null)
-                    {
-                        run = new Run();
-                        paragraph.Inlines.Add(run);
-                    }
+                    run = new Run {Text = " "};
+                    paragraph.Inlines.Add(run);
                 }
                 else if(linkToken.StartsWith("#") && linkToken.Length > 1)
                 {
@@ -64,11 +58,8 @@ namespace EvsaVia.Controls
                     TextElementCollection<Inline>.SetParent(innerRun, hyperlink);
                     hyperlink.Inlines.Add(innerRun);
                     paragraph.Inlines.Add(hyperlink);
-                    if(run.Text != null)
-                    {
-                        run = new Run();
-                        paragraph.Inlines.Add(run);
-                    }
+                    run = new Run {Text = " "};
+                    paragraph.Inlines.Add(run);
                 }
                 else run.Text += linkToken + ' ';
             }

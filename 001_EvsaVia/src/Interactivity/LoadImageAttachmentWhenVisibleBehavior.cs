@@ -99,6 +99,13 @@ namespace EvsaVia.Interactivity
             Target.Unloaded += Target_Unloaded;
         }
 
+        protected override void OnDetaching()
+        {
+            Target.Loaded -= Target_Loaded;
+            Target.Unloaded -= Target_Unloaded;
+            base.OnDetaching();
+        }
+
         protected override void OnTargetChanged(Image oldTarget, Image newTarget)
         {
             base.OnTargetChanged(oldTarget, newTarget);
@@ -112,8 +119,9 @@ namespace EvsaVia.Interactivity
 
         private void bindingListenerSource_ValueChanged(object sender, PropertyValueChangedEventArgs e)
         {
-            // on vide l'image
+            // on vide l'image, et la nouvelle source sera chargée au prochain invoke
             Target.Source = null;
+            isImageLoaded = false;
         }
 
         // Checking if the current configured fixture is in view

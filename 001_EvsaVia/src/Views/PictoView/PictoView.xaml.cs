@@ -62,8 +62,9 @@ namespace EvsaVia.Views.PictoView
             base.OnNavigatedTo(e);
 
             // Entries the view model already held are copied into the page's State before it is
-            // pointed at that dictionary, so the values carry over to the new instance.
-            if (pictoVM.State != null)
+            // pointed at that dictionary, so the values carry over to the new instance; when it
+            // already is that dictionary, there is nothing to copy.
+            if (pictoVM.State != null && pictoVM.State != base.State)
             {
                 foreach (var item in pictoVM.State)
                 {
@@ -223,6 +224,7 @@ namespace EvsaVia.Views.PictoView
                         bmp = tempBmp;
                     }
                 }
+                stream.Dispose();
             } 
 
             img.Source = bmp;

@@ -31,9 +31,10 @@ namespace EvsaVia.Views.Settings
         {
             foreach (var item in settings.State)
             {
-                // Copies the values into the page State, which is then used as the view model's
-                // store. This lets the values persist while the app is suspended.
-                State[item.Key] = item.Value;
+                // Copies the values the page State lacks, which is then used as the view model's
+                // store. This lets the edited values persist while the app is suspended.
+                if (!State.ContainsKey(item.Key))
+                    State[item.Key] = item.Value;
             }
 
             settings.State = State;

@@ -49,10 +49,13 @@ namespace EvsaVia.Views.Tweets
 
         /// <summary>
         /// Clearing isLoading first makes a still-pending SetListBinding return without binding,
-        /// and lets EndLoad hide the bar now.
+        /// and lets EndLoad hide the bar now; the list is then not loaded, so the next LoadList
+        /// binds it.
         /// </summary>
         internal void StopLoadList()
         {
+            if (isLoading)
+                isListLoaded = false;
             isLoading = false;
             EndLoad();
         }
