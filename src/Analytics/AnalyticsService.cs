@@ -11,16 +11,16 @@ using System.Windows.Controls;
 
 namespace EvsaVia.Analytics
   {
-  public class AnalysticsService: WebAnalyticsService,IApplicationLifetimeAware
+  public class AnalyticsService: WebAnalyticsService,IApplicationLifetimeAware
     {
-      static AnalysticsService()
+      static AnalyticsService()
         {
         DefaultGA = "UA-0000000-0";
         }
       private GoogleAnalytics googleAnalytics;
       private Panel panel;
       static AsyncCallback ms;
-      public AnalysticsService()
+      public AnalyticsService()
         {
         GoogleAnalyticsId  = DefaultGA;
         Configuration.NewConfiguration += Configuration_NewConfiguration;
