@@ -190,11 +190,11 @@ namespace EvsaVia
 				var diff = (DateTime.UtcNow - tweetStore.LastCheck);
 				if (diff.TotalSeconds < 0)
 					diff = TimeSpan.Zero;
-				var waitindTime = Configuration.Instance.TwitterRefresh - diff;
-				if (waitindTime.TotalSeconds < 0)
+				var waitingTime = Configuration.Instance.TwitterRefresh - diff;
+				if (waitingTime.TotalSeconds < 0)
 					tweetsCheckTimer.Change(TimeSpan.Zero, Configuration.Instance.TwitterRefresh);
 				else
-					tweetsCheckTimer.Change(waitindTime, Configuration.Instance.TwitterRefresh);
+					tweetsCheckTimer.Change(waitingTime, Configuration.Instance.TwitterRefresh);
 			}
 		}
 

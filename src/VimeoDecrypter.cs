@@ -15,7 +15,7 @@ namespace EvsaVia
 
         private static Regex utfEncoding = new Regex(@"\\u(?<hexa>\d{4,4})", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.Singleline);
         private static Regex signatureRegex = new Regex(@"""signature"":""(?<signature>.*?)""", RegexOptions.IgnoreCase);
-        private static Regex timeStampRegex = new Regex(@"""timestamp"":(?<timetamp>.*?),", RegexOptions.IgnoreCase);
+        private static Regex timeStampRegex = new Regex(@"""timestamp"":(?<timestamp>.*?),", RegexOptions.IgnoreCase);
         private static Regex formatsRegex = new Regex("{\"h264\":\\[(?<formats>.*?)\\]}", RegexOptions.IgnoreCase);
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace EvsaVia
             var timeStampResult = timeStampRegex.Matches(result);
             if (timeStampResult.Count > 0)
             {
-                timestamp = timeStampResult[0].Groups["timetamp"].Value;
+                timestamp = timeStampResult[0].Groups["timestamp"].Value;
             }
 
             var formatsResult = formatsRegex.Matches(result);

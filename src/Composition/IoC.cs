@@ -13,7 +13,7 @@ namespace EvsaVia.Composition
     public class IoC : IApplicationService
     {
         static bool isStarted ;
-        static List<Action> ToDoWhenStated = new List<Action>();
+        static List<Action> ToDoWhenStarted = new List<Action>();
 
         public IoC()
         {
@@ -30,7 +30,7 @@ namespace EvsaVia.Composition
             if (isStarted)
                 AttributedModelServices.SatisfyImportsOnce(Container, obj);
             else
-                ToDoWhenStated.Add(() => AttributedModelServices.SatisfyImportsOnce(Container, obj));
+                ToDoWhenStarted.Add(() => AttributedModelServices.SatisfyImportsOnce(Container, obj));
         }
 
         #region IApplicationService Members
@@ -43,7 +43,7 @@ namespace EvsaVia.Composition
         {
             Container = new CompositionContainer(new AssemblyCatalog(typeof(IoC).Assembly));
             isStarted = true;
-            foreach (var item in ToDoWhenStated)
+            foreach (var item in ToDoWhenStarted)
             {
                 item();
             }

@@ -5,7 +5,7 @@ namespace EvsaVia.Converters
 {
     public class EllapsedTimeConverterDay : IValueConverter
     {
-        #region IValueConverter Memeers
+        #region IValueConverter Members
 
         /// <summary>
         /// Turns a DateTime (time since then) or a TimeSpan (the age itself) into an upper-case

@@ -91,7 +91,7 @@ namespace EvsaVia.Helpers {
 
 		private static void ScrollMessageChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e) {
 			var messageListener = GetMessageListener(d);
-			messageListener.SetMesssage((Image)d, e.NewValue as string);
+			messageListener.SetMessage((Image)d, e.NewValue as string);
 		}
 
 		public static void SetEndScrollImage(DependencyObject obj, object value) {
@@ -257,7 +257,7 @@ namespace EvsaVia.Helpers {
 
 			internal void SetEndScrollImage(Image frameworkElement, object imageSource) {
 				imageloaded = false;
-				// Assumes SetMesssage has already set image; the ScrollMessage binding has to be
+				// Assumes SetMessage has already set image; the ScrollMessage binding has to be
 				// applied before EndScrollImage.
 				image.Source = null;
 				this.imageSource = imageSource as string;
@@ -269,7 +269,7 @@ namespace EvsaVia.Helpers {
 				}
 			}
 
-			internal void SetMesssage(Image image, string message) {
+			internal void SetMessage(Image image, string message) {
 				this.image = image;
 				Message = message;
 				image.Loaded += image_Loaded;
@@ -307,7 +307,7 @@ namespace EvsaVia.Helpers {
 				Messenger.Default.Unregister(this);
 			}
 
-			private void EndScrol() {
+			private void EndScroll() {
 				isScrolling = false;
 				LoadImageIfInView();
 			}
@@ -320,7 +320,7 @@ namespace EvsaVia.Helpers {
 							StartScroll();
 						}
 						else { 
-							EndScrol();
+							EndScroll();
 						}
 					}
 				});

@@ -149,7 +149,7 @@ namespace EvsaVia.Views
 
             var transition = rotateTransition.GetTransition(page);
             // Stops the storyboard once it completes.
-            transition.Completed += (param0, param1) => transition.Stop();
+            transition.Completed += (s, args) => transition.Stop();
             transition.Begin();
             // Recorded after the animation starts, so the next change compares against this
             // orientation.

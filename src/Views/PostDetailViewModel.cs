@@ -47,7 +47,7 @@ namespace EvsaVia.Views
 
             this.Publish = new Command(delegate { this.DoPublish(); }, delegate { return ApplicationViewModel.Instance.IsOnline; });
 
-            this.SwithIsFavorite = new Command(delegate { this.DoSwitchIsFavorite(); });
+            this.SwitchIsFavorite = new Command(delegate { this.DoSwitchIsFavorite(); });
 
             this.ShowImage = new Command<Image>(delegate(Image img) { this.DoShowImage(img); });
 
@@ -366,7 +366,7 @@ namespace EvsaVia.Views
 
         public Command SwitchItemRead { get; private set; }
 
-        public Command SwithIsFavorite { get; private set; }
+        public Command SwitchIsFavorite { get; private set; }
 
         public System.Windows.Input.ICommand ShowComment { get; private set; }
 

@@ -188,7 +188,7 @@ namespace EvsaVia.Views
                 pivotItem.Item2.LoadList();
         }
 
-        private void StopLoadPivot(int tweetCollectionToLoad)
+        private void StopLoadPivot(int pivotIdx)
         {
             // The lookup uses the pivotIdxToLoad field and not the parameter. Callers pass the
             // same value.

@@ -675,17 +675,17 @@ namespace EvsaVia.Views
 
         internal void RefreshFavorites()
         {
-            int nbFavorties = 0;
+            int nbFavorites = 0;
             // Counts from the page's feed if one is set, otherwise from all stores. Either way the
             // category filter applies, and the count comes out as 0 when there are no items.
             var items = string.IsNullOrEmpty(this.rssFeed) ? ApplicationViewModel.Instance.RssStore.ItemStores.SelectMany(d => d.Items) : ApplicationViewModel.Instance.RssStore.ItemStores.First(d => d.Name == this.rssFeed).Items;
 
             if (items != null && items.Count() > 0)
             {
-                nbFavorties = items.Count(d => d.IsFavorite && (string.IsNullOrEmpty(this.category) || (d.Categories != null && d.Categories.Contains(this.category, StringComparer.OrdinalIgnoreCase))));
+                nbFavorites = items.Count(d => d.IsFavorite && (string.IsNullOrEmpty(this.category) || (d.Categories != null && d.Categories.Contains(this.category, StringComparer.OrdinalIgnoreCase))));
             }
 
-            this.FavoritesString = string.Format(Resx.Instance.Main_Menu_Favorites, "(" + nbFavorties + ")");
+            this.FavoritesString = string.Format(Resx.Instance.Main_Menu_Favorites, "(" + nbFavorites + ")");
         }
 
         internal void RefreshUnread()
@@ -835,14 +835,14 @@ namespace EvsaVia.Views
         /// it alive. It unhooks from every store the first time it fires after the view model has
         /// been collected.
         /// </summary>
-        private class itemsChangedListener
+        private class ItemsChangedListener
         {
             /// <summary>
             /// Enables using a weak reference for the ViewModel instance (source) on its own listener.
             /// </summary>
             private readonly WeakReference source;
 
-            public itemsChangedListener(PostsViewModel vm)
+            public ItemsChangedListener(PostsViewModel vm)
             {
                 this.source = new WeakReference(vm);
                 // Only the stores that exist at construction time are hooked.

@@ -148,7 +148,7 @@ namespace EvsaVia.Tests
             WaitFor(() => vm.SelectedIndex == 0 && vm.SelectedItem.Id == items[0].Id);
             Assert.False(vm.Previous.CanExecute(null));
 
-            OnUI(() => vm.SwithIsFavorite.Execute(null));
+            OnUI(() => vm.SwitchIsFavorite.Execute(null));
             Assert.True(items[0].IsFavorite);
 
             OnUI(() =>

@@ -128,7 +128,7 @@ namespace EvsaVia.Views.PictoView
             var content = (PhoneApplicationPage)((PhoneApplicationFrame)Application.Current.RootVisual).Content;
 
             var rotateOut = transition.GetTransition(content);
-            rotateOut.Completed += (param0, param1) =>
+            rotateOut.Completed += (s, args) =>
                 {
                     // Stopping on completion returns the animated values to their base, so the
                     // page is left unrotated.
