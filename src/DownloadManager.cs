@@ -248,7 +248,7 @@ namespace EvsaVia
 					while (!cancelSource.IsCancellationRequested && rssStore != null && downloadList.Count > 0)
 					{
 						IsDownloadingFiles = true;
-						ItemSummary prioritaryAttachment = null;
+						ItemSummary priorityItem = null;
 						lock (downloadList)
 						{
 							// Priority order: newest pending item of the feed being viewed, then
@@ -259,15 +259,15 @@ namespace EvsaVia
 								var store = ApplicationViewModel.Instance.RssStore.ItemStores.First(a => a.Name == Prioritizer.RssName);
 								if (store != null &&
 									store.Items.Any(a => downloadList.Contains(a)))
-									prioritaryAttachment =
+									priorityItem =
 										downloadList.OrderByDescending(a => a.PubDate).First(a => store.Items.Contains(a));
 								else
-									prioritaryAttachment = downloadList.OrderByDescending(a => a.PubDate).First();
+									priorityItem = downloadList.OrderByDescending(a => a.PubDate).First();
 							}
 							else if (!string.IsNullOrEmpty(Prioritizer.Category) &&
 								downloadList.Any(a => a.Categories != null && a.Categories.Contains(Prioritizer.Category, StringComparer.OrdinalIgnoreCase)))
 							{
-								prioritaryAttachment =
+								priorityItem =
 									downloadList.OrderByDescending(a => a.PubDate)
 											.First(
 												a =>
@@ -276,13 +276,13 @@ namespace EvsaVia
 							}
 							else
 							{
-								prioritaryAttachment =
+								priorityItem =
 									downloadList.OrderByDescending(a => a.PubDate).First();
 							}
 						}
 
-						downloadingItem = Tuple.Create(await FeedManager.ReadItemAsync(prioritaryAttachment),
-							prioritaryAttachment);
+						downloadingItem = Tuple.Create(await FeedManager.ReadItemAsync(priorityItem),
+							priorityItem);
 
 						if (!downloadingItem.Item2.Parsed)
 							FeedManager.ParseOffline(downloadingItem.Item1, downloadingItem.Item2, rssStore);
@@ -316,7 +316,7 @@ namespace EvsaVia
 							}
 							// Recounted after every attachment so a partly downloaded item still
 							// shows how many files remain if the loop stops midway.
-							prioritaryAttachment.RemainingDownloads =
+							priorityItem.RemainingDownloads =
 								downloadingItem.Item1.Attachments.Where(a => a.State == AttachmentDownloadState.ToDownload).Count();
 							rssStore.IsDirty = true;
 							downloadingAttachment = null;
@@ -341,7 +341,7 @@ namespace EvsaVia
 						lock (downloadList)
 						{
 							if (cancelSource != null && !cancelSource.IsCancellationRequested)
-								downloadList.Remove(prioritaryAttachment);
+								downloadList.Remove(priorityItem);
 							RemainingDownloads = downloadList.Count;
 						}
 						downloadingItem = null;
@@ -480,15 +480,15 @@ namespace EvsaVia
 						}
 						// Stores for feeds no longer in the configuration are removed; then every
 						// post file whose id is not kept in any store is deleted.
-						var itemsToDelete =
+						var storesToDelete =
 							(from store in ApplicationViewModel.Instance.RssStore.ItemStores
 							 where
 								 !Configuration.Instance.RssFeeds.Select(__ => __.Name).Contains(store.Name)
 							 select store).ToArray();
 
-						foreach (var itemsToDel in itemsToDelete)
+						foreach (var storeToDelete in storesToDelete)
 						{
-							ApplicationViewModel.Instance.RssStore.ItemStores.Remove(itemsToDel);
+							ApplicationViewModel.Instance.RssStore.ItemStores.Remove(storeToDelete);
 						}
 
 						new Action<Guid[]>(FeedManager.DeletePostsButIds).QueueUserWorkItem(

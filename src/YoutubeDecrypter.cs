@@ -30,17 +30,17 @@ namespace EvsaVia
             var uris = new List<Uri>();
 
             var code = new Dictionary<int, Uri>();
-            var fmt_stream_map = Regex.Match(result, "\"fmt_stream_map\".*?:.*?\"(?<content>.*?)\",");
-            if (!fmt_stream_map.Success)
+            var streamMap = Regex.Match(result, "\"fmt_stream_map\".*?:.*?\"(?<content>.*?)\",");
+            if (!streamMap.Success)
                 return null;
 
-            var content = fmt_stream_map.Groups["content"].Value;
+            var content = streamMap.Groups["content"].Value;
             var values = content.Split(',').Select(a => a.Split('|')).Where(a => a.Length > 1 && mp4Contents.Contains(Int32.Parse(a[0]))).ToList();
 
             foreach (var value in values)
             {
-                var rtmp = value[1].Replace(@"\/", "/");
-                value[1] = RemoveUtf8(rtmp);
+                var address = value[1].Replace(@"\/", "/");
+                value[1] = RemoveUtf8(address);
             }
 
             // ToDictionary throws if the same format code appears twice.
@@ -68,8 +68,8 @@ namespace EvsaVia
             {
                 try
                 {
-                    var mp4 = req.EndGetResponse(asyncResult);
-                    using (var readStream = new StreamReader(mp4.GetResponseStream()))
+                    var response = req.EndGetResponse(asyncResult);
+                    using (var readStream = new StreamReader(response.GetResponseStream()))
                     {
                         var result = readStream.ReadToEnd();
 

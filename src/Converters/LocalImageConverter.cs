@@ -66,14 +66,14 @@ namespace EvsaVia.Converters
                 else
                 {
                     // image embedded, récupération à partir de la resource
-                    var Content = Application.GetResourceStream(new Uri("Background.png", UriKind.Relative)).Stream;
+                    var content = Application.GetResourceStream(new Uri("Background.png", UriKind.Relative)).Stream;
 
                     // A Stream target gets the raw stream, which the caller then owns and must
                     // dispose.
                     if (targetType == typeof(Stream))
-                        return Content;
+                        return content;
 
-                    var bitmap = StreamToSource(parameter, Content);
+                    var bitmap = StreamToSource(parameter, content);
 
                     if (typeof(ImageSource).IsAssignableFrom(targetType))
                         return bitmap;

@@ -134,14 +134,14 @@ namespace EvsaVia.Views
         {
             // When nothing is selected the path is null. The open then throws, and the catch below
             // shows the not-saved message.
-            var p = SelectedPath;
+            var path = SelectedPath;
             try
             {
-                using (var infotars = FeedManager.Store.OpenFile(p, FileMode.Open))
+                using (var file = FeedManager.Store.OpenFile(path, FileMode.Open))
                 {
                     var result = new MemoryStream();
                     var source = new BitmapImage();
-                    source.SetSource(infotars);
+                    source.SetSource(file);
                     var wb = new WriteableBitmap(source);
                     // The file is re-encoded as JPEG at quality 100 and full size, whatever format
                     // it was stored in.
@@ -153,8 +153,8 @@ namespace EvsaVia.Views
                     // before it is used as the file name.
                     string title = Regex.Replace(Configuration.Instance.Title, "[" + Regex.Escape("/\\!*?\"><") + "]", string.Empty, RegexOptions.Singleline);
                     var lib = new MediaLibrary();
-                    var pp = lib.SavePicture(title +".jpg", result);
-                    if (pp != null)
+                    var picture = lib.SavePicture(title +".jpg", result);
+                    if (picture != null)
                     {
                         MessageBox.Show(Resx.Instance.PostDetail_ImageSaved, Resx.Instance.MsgBox_Information, System.Windows.MessageBoxButton.OK);
                     }

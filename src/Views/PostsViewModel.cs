@@ -427,12 +427,12 @@ namespace EvsaVia.Views
                         // Posts are grouped by their elapsed-time label, which is computed just
                         // above, so posts with the same label share one group. Groups follow the
                         // order of the store's items, not PubDate order.
-                        var All = currentstore.Items.Select(i => new { i, p = new PostRow { Item1 = i } })
+                        var feedGroups = currentstore.Items.Select(i => new { i, p = new PostRow { Item1 = i } })
                                 .GroupBy(d => d.i.EllapsedTime, d => d.p)
                                 .Select(grp => new Grouping<string, PostRow>(grp.Key, grp.GetEnumerator())).ToObservableCollection();
 
-                        this.ComputePostRowTypes(All.SelectMany(d => d).OrderByDescending(d => d.Item1.PubDate).ToArray());
-                        pivotItem.Collection = All;
+                        this.ComputePostRowTypes(feedGroups.SelectMany(d => d).OrderByDescending(d => d.Item1.PubDate).ToArray());
+                        pivotItem.Collection = feedGroups;
                     }
                     else
                     {
@@ -493,36 +493,36 @@ namespace EvsaVia.Views
                 {
                     // Every rebuild makes new PostRow wrappers, so rows from an earlier list are
                     // never shared with the new one.
-                    var All = source.Select(item => new { item, postRow = new PostRow { Item1 = item } })
+                    var allGroups = source.Select(item => new { item, postRow = new PostRow { Item1 = item } })
                                 .GroupBy(d => d.item.EllapsedTime, d => d.postRow)
                                 .Select(g => new Grouping<string, PostRow>(g.Key, g.GetEnumerator())).ToList();
 
-                    this.ComputePostRowTypes(All.SelectMany(d => d).OrderByDescending(d => d.Item1.PubDate));
-                    this.All = All.ToObservableCollection();
+                    this.ComputePostRowTypes(allGroups.SelectMany(d => d).OrderByDescending(d => d.Item1.PubDate));
+                    this.All = allGroups.ToObservableCollection();
                 }
 
                 // NOT READ
                 if (refreshUnread)
                 {
-                    var UnRead = source.Where(item => !item.IsRead)
+                    var unreadGroups = source.Where(item => !item.IsRead)
                         .Select(item => new { item, postRow = new PostRow { Item1 = item } })
                         .GroupBy(d => d.item.EllapsedTime, d => d.postRow)
                         .Select(g => new Grouping<string, PostRow>(g.Key, g.GetEnumerator())).ToList();
 
-                    this.ComputePostRowTypes(UnRead.SelectMany(d => d).OrderByDescending(d => d.Item1.PubDate));
-                    this.UnRead = UnRead.ToObservableCollection();
+                    this.ComputePostRowTypes(unreadGroups.SelectMany(d => d).OrderByDescending(d => d.Item1.PubDate));
+                    this.UnRead = unreadGroups.ToObservableCollection();
                 }
 
                 // FAVORITES
                 if (refreshFavorites)
                 {
-                    var Favorites = source.Where(item => item.IsFavorite)
+                    var favoriteGroups = source.Where(item => item.IsFavorite)
                         .Select(item => new { item, postRow = new PostRow { Item1 = item } })
                         .GroupBy(d => d.item.EllapsedTime, d => d.postRow)
                         .Select(g => new Grouping<string, PostRow>(g.Key, g.GetEnumerator())).ToList();
 
-                    this.ComputePostRowTypes(Favorites.SelectMany(d => d).OrderByDescending(d => d.Item1.PubDate));
-                    this.Favorites = Favorites.ToObservableCollection();
+                    this.ComputePostRowTypes(favoriteGroups.SelectMany(d => d).OrderByDescending(d => d.Item1.PubDate));
+                    this.Favorites = favoriteGroups.ToObservableCollection();
                 }
 
                 this.RefreshUnread();

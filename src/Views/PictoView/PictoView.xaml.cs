@@ -149,27 +149,27 @@ namespace EvsaVia.Views.PictoView
             {
                 var slide1 = new Microsoft.Phone.Controls.SlideTransition();
                 slide1.Mode = SlideTransitionMode.SlideRightFadeOut;
-                var rotateOut1 = slide1.GetTransition(LayoutRoot as UIElement);
+                var slideOut = slide1.GetTransition(LayoutRoot as UIElement);
 
                 var slide2 = new Microsoft.Phone.Controls.SlideTransition();
                 slide2.Mode = SlideTransitionMode.SlideRightFadeIn;
-                var rotateOut2 = slide2.GetTransition(LayoutRoot as UIElement);
-                lastTransition = rotateOut2;
+                var slideIn = slide2.GetTransition(LayoutRoot as UIElement);
+                lastTransition = slideIn;
 
-                Transitions.ChainTransitions(rotateOut1, rotateOut2, ShowPicture);
+                Transitions.ChainTransitions(slideOut, slideIn, ShowPicture);
             }
             else if (pictoVM.Direction > 0)
             {
                 var slide1 = new Microsoft.Phone.Controls.SlideTransition();
                 slide1.Mode = SlideTransitionMode.SlideLeftFadeOut;
-                var rotateOut1 = slide1.GetTransition(LayoutRoot as UIElement);
+                var slideOut = slide1.GetTransition(LayoutRoot as UIElement);
 
                 var slide2 = new Microsoft.Phone.Controls.SlideTransition();
                 slide2.Mode = SlideTransitionMode.SlideLeftFadeIn;
-                var rotateOut2 = slide2.GetTransition(LayoutRoot as UIElement);
-                lastTransition = rotateOut2;
+                var slideIn = slide2.GetTransition(LayoutRoot as UIElement);
+                lastTransition = slideIn;
 
-                Transitions.ChainTransitions(rotateOut1, rotateOut2, ShowPicture);
+                Transitions.ChainTransitions(slideOut, slideIn, ShowPicture);
             }
             else
                 ShowPicture();

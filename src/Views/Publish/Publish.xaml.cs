@@ -63,10 +63,10 @@ namespace EvsaVia.Views.Publish
                     Dispatcher.BeginInvoke(() =>
                     {
                         // on récupère le QueryString correspond à l'ID
-                        string feedId;
-                        // A missing "id" leaves feedId null, and it is passed on as is.
-                        this.NavigationContext.QueryString.TryGetValue("id", out feedId);
-                        this.publishVM.Load(feedId);
+                        string postId;
+                        // A missing "id" leaves postId null, and it is passed on as is.
+                        this.NavigationContext.QueryString.TryGetValue("id", out postId);
+                        this.publishVM.Load(postId);
                         return;
                         
                     });
