@@ -94,7 +94,7 @@ namespace EvsaVia
         private void Application_Launching(object sender, LaunchingEventArgs e)
         {
             // Launch is recorded and pending errors sent before anything else starts.
-            ApplicationViewModel.Instance.Stats.ActionTriggered("Launch");
+            ApplicationViewModel.Instance.Stats.ActionTriggered(Model.Stats.LaunchAction);
             ApplicationViewModel.Instance.Stats.SendErrors();
 
             Model.Configuration.Instance.Ensure();

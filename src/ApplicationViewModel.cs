@@ -246,11 +246,11 @@ namespace EvsaVia
         {
             var rssStore = await FeedManager.ReadRssStoreAsync();
             // A store of any other version, including a fresh one with no version, is replaced by
-            // an empty version 4 store.
-            if (rssStore.Version != "4")
+            // an empty store of the compatible version.
+            if (rssStore.Version != Model.Configuration.ItemStoreCompatibleVersion)
             {
                 rssStore = new Model.RssStore();
-                rssStore.Version = "4";
+                rssStore.Version = Model.Configuration.ItemStoreCompatibleVersion;
             }
 
             RssStore = rssStore;

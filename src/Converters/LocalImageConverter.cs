@@ -47,7 +47,7 @@ namespace EvsaVia.Converters
 
             // "#default" stands for the feed tile: a remote absolute URI is loaded from the
             // network, otherwise the embedded Background.png is used.
-            if (fileName == "#default")
+            if (fileName == ItemSummary.DefaultFirstImage)
             {
                 if (Configuration.Instance.Tile != null && Configuration.Instance.Tile.IsAbsoluteUri)
                 {

@@ -66,7 +66,7 @@ namespace EvsaVia.Core
                         switch (Configuration.Instance.FirstImageStrategy)
                         {
                             case FirstImageStrategy.First:
-                                if (string.IsNullOrEmpty(summary.FirstImage) || summary.FirstImage == "#default")
+                                if (string.IsNullOrEmpty(summary.FirstImage) || summary.FirstImage == ItemSummary.DefaultFirstImage)
                                 {
                                     if (size > 4096)
                                         SetFirstImageInfo(summary, attachment, size);
@@ -81,7 +81,7 @@ namespace EvsaVia.Core
                                 }
                                 break;
                             case FirstImageStrategy.Biggest:
-                                if (string.IsNullOrEmpty(summary.FirstImage) || summary.FirstImage == "#default" || size > summary.FirstImageWidth)
+                                if (string.IsNullOrEmpty(summary.FirstImage) || summary.FirstImage == ItemSummary.DefaultFirstImage || size > summary.FirstImageWidth)
                                     SetFirstImageInfo(summary, attachment, size);
                                 break;
                         }
@@ -145,7 +145,7 @@ namespace EvsaVia.Core
                         switch (Configuration.Instance.FirstImageStrategy)
                         {
                             case FirstImageStrategy.First:
-                                if (string.IsNullOrEmpty(summary.FirstImage) || summary.FirstImage == "#default")
+                                if (string.IsNullOrEmpty(summary.FirstImage) || summary.FirstImage == ItemSummary.DefaultFirstImage)
                                 {
                                     if (size > 4096)
                                         SetFirstImageInfo(summary, attachment, size);
@@ -160,7 +160,7 @@ namespace EvsaVia.Core
                                 }
                                 break;
                             case FirstImageStrategy.Biggest:
-                                if (string.IsNullOrEmpty(summary.FirstImage) || summary.FirstImage == "#default" || size > summary.FirstImageWidth)
+                                if (string.IsNullOrEmpty(summary.FirstImage) || summary.FirstImage == ItemSummary.DefaultFirstImage || size > summary.FirstImageWidth)
                                     SetFirstImageInfo(summary, attachment, size);
                                 break;
                         }

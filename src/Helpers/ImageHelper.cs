@@ -118,7 +118,7 @@ namespace EvsaVia.Helpers {
 			image.Source = null;
 			// "#default" selects the configured tile when it is an absolute Uri, else the packaged
 			// default stream.
-			if ("#default".Equals(path)) {
+			if (ItemSummary.DefaultFirstImage.Equals(path)) {
 				var tile = Configuration.Instance.Tile;
 				if (tile == null || !tile.IsAbsoluteUri) {
 					d.Dispatcher.BeginInvoke(() =>
@@ -197,7 +197,7 @@ namespace EvsaVia.Helpers {
 					return;
 				}
 				var src = value as string;
-				if ("#default".Equals(src)) {
+				if (ItemSummary.DefaultFirstImage.Equals(src)) {
 					var tile = Configuration.Instance.Tile;
 					if (tile == null || !tile.IsAbsoluteUri) {
 						var stream = Application.GetResourceStream(new Uri("Background.png", UriKind.Relative)).Stream;

@@ -95,7 +95,7 @@ namespace EvsaVia.Views
                     OnSelectedPathChanged();
                     if (SelectedAttachment != null)
                     {
-                        ApplicationViewModel.Instance.Stats.ActionTriggered("ViewImage", SelectedAttachment.Link);
+                        ApplicationViewModel.Instance.Stats.ActionTriggered(Stats.ViewImage, SelectedAttachment.Link);
                     }
                 }
                 // This runs even when the value is unchanged, so Next and Previous always recheck

@@ -714,7 +714,7 @@ namespace EvsaVia.Views
                 this.RaisePropertyChanged(n => this.Content);
                 this.RaisePropertyChanged(n => this.Videos);
 
-                ApplicationViewModel.Instance.Stats.ActionTriggered("ViewPost", this.SelectedItem.Link);
+                ApplicationViewModel.Instance.Stats.ActionTriggered(Stats.PostViewAction, this.SelectedItem.Link);
             }
         }
 

@@ -81,7 +81,7 @@ namespace PhoneHost
         {
             OnUIThread(() =>
             {
-                AppViewModel.Stats.ActionTriggered("Launch");
+                AppViewModel.Stats.ActionTriggered(Stats.LaunchAction);
                 AppViewModel.Stats.SendErrors();
                 Configuration.Instance.Ensure();
                 AppViewModel.Launching();
