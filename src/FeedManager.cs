@@ -154,8 +154,7 @@ namespace EvsaVia
 
 		public static string GetHtmlPath(string id)
 		{
-			var path = GetStoreFullPath(Path.Combine(id, "html"));
-			return path;
+			return GetStoreFullPath(Path.Combine(id, "html"));
 		}
 
 		public static Tuple<Item, ItemSummary>[] GetNewFeeds(Tuple<Item, ItemSummary>[] items, ItemStore itemStore)
@@ -321,17 +320,13 @@ namespace EvsaVia
 
 		public static Tuple<Item, ItemSummary>[] MergeFeeds(Tuple<Item, ItemSummary>[] items1, Tuple<Item, ItemSummary>[] items2)
 		{
-			Tuple<Item, ItemSummary>[] merged;
-
 			if (items2 == null)
 				return items1;
 
 			if (items1 == null)
 				return items2;
 
-			merged = items1.Concat(items2.Where(i => !items1.Any(a => a.Item1.Guid == i.Item1.Guid))).ToArray();
-
-			return merged;
+			return items1.Concat(items2.Where(i => !items1.Any(a => a.Item1.Guid == i.Item1.Guid))).ToArray();
 		}
 
 		public static void MergeFeeds(Tuple<Item, ItemSummary>[] remoteFeed, Action<Tuple<Item, ItemSummary>[]> callback)
@@ -687,25 +682,19 @@ namespace EvsaVia
 
 			Uri uri = null;
 
-			var attachments = node.Elements(XName.Get("thumbnail", "http://search.yahoo.com/mrss/")).Select(t => new { t, width = (int?)t.Attribute("width") })
-				.Select(a => new
+			var thumbnail = node.Elements(XName.Get("thumbnail", "http://search.yahoo.com/mrss/"))
+				.OrderByDescending(t => (int?)t.Attribute("width") * (int?)t.Attribute("height"))
+				.Select(t => new Attachment
 				{
-					a,
-					height = (int?)a.t.Attribute("height")
-				})
-				.Select(a => new { a, area = a.a.width * a.height })
-				.OrderByDescending(a => a.area)
-				.Select(a => new Attachment
-				{
-					Link = (string)a.a.a.t.Attribute("url"),
+					Link = (string)t.Attribute("url"),
 					Type = AttachmentType.EnclosureImage,
 					State = AttachmentDownloadState.ToDownload,
 				}).FirstOrDefault();
 
-			if (attachments != null)
+			if (thumbnail != null)
 			{
-				attachments.IsolatedStoragePath = Path.Combine(GetAttachmentsPath(item), "att" + item.Attachments.Count);
-				item.Attachments.Add(attachments);
+				thumbnail.IsolatedStoragePath = Path.Combine(GetAttachmentsPath(item), "att" + item.Attachments.Count);
+				item.Attachments.Add(thumbnail);
 			}
 
 			var otherAttachments = linkNodes.Where(a => (string)a.Attribute("rel") == "enclosure")
@@ -751,25 +740,19 @@ namespace EvsaVia
 			#region attachments
 
 			Uri uri = null;
-			var attachments = node.Elements(XName.Get("thumbnail", "http://search.yahoo.com/mrss/")).Select(t => new { t, width = (int?)t.Attribute("width") })
-				.Select(a => new
+			var thumbnail = node.Elements(XName.Get("thumbnail", "http://search.yahoo.com/mrss/"))
+				.OrderByDescending(t => (int?)t.Attribute("width") * (int?)t.Attribute("height"))
+				.Select(t => new Attachment
 				{
-					a,
-					height = (int?)a.t.Attribute("height")
-				})
-				.Select(a => new { a, area = a.a.width * a.height })
-				.OrderByDescending(a => a.area)
-				.Select(a => new Attachment
-				{
-					Link = (string)a.a.a.t.Attribute("url"),
+					Link = (string)t.Attribute("url"),
 					Type = AttachmentType.EnclosureImage,
 					State = AttachmentDownloadState.ToDownload,
 				}).FirstOrDefault();
 
-			if (attachments != null)
+			if (thumbnail != null)
 			{
-				attachments.IsolatedStoragePath = Path.Combine(GetAttachmentsPath(item), "att" + item.Attachments.Count);
-				item.Attachments.Add(attachments);
+				thumbnail.IsolatedStoragePath = Path.Combine(GetAttachmentsPath(item), "att" + item.Attachments.Count);
+				item.Attachments.Add(thumbnail);
 			}
 
 			var media = node.Elements("enclosure")
@@ -939,34 +922,30 @@ namespace EvsaVia
 				return string.Empty;
 
 			Attachment existingAttachment = null;
-			int i;
 
 			lock (item)
 			{
+				var hrefvalue = hrefgroup.Value;
+				for (var i = 0; i < item.Attachments.Count; i++)
 				{
-					var hrefvalue = hrefgroup.Value;
-					for (i = 0; i < item.Attachments.Count; i++)
+					var att = item.Attachments[i];
+					if (StringComparer.OrdinalIgnoreCase.Compare(att.Link, hrefvalue) == 0)
 					{
-						var att = item.Attachments[i];
-						if (StringComparer.OrdinalIgnoreCase.Compare(att.Link, hrefvalue) == 0)
-						{
-							existingAttachment = att;
-							break;
-						}
+						existingAttachment = att;
+						break;
 					}
-					if (existingAttachment == null)
+				}
+				if (existingAttachment == null)
+				{
+					existingAttachment = new Attachment
 					{
-						existingAttachment = new Attachment
-						{
-							Link = hrefvalue,
-							Type = AttachmentType.Image,
-							IsolatedStoragePath = Path.Combine(GetAttachmentsPath(item), "att" + item.Attachments.Count),
-							State = AttachmentDownloadState.ToDownload,
-							Alt = attributes.Where(a => a.k == "title").Select(a => a.v).FirstOrDefault() ?? attributes.Where(a => a.k == "alt").Select(a => a.v).FirstOrDefault()
-						};
-						item.Attachments.Add(existingAttachment);
-						i = item.Attachments.Count - 1;
-					}
+						Link = hrefvalue,
+						Type = AttachmentType.Image,
+						IsolatedStoragePath = Path.Combine(GetAttachmentsPath(item), "att" + item.Attachments.Count),
+						State = AttachmentDownloadState.ToDownload,
+						Alt = attributes.Where(a => a.k == "title").Select(a => a.v).FirstOrDefault() ?? attributes.Where(a => a.k == "alt").Select(a => a.v).FirstOrDefault()
+					};
+					item.Attachments.Add(existingAttachment);
 				}
 			}
 
@@ -984,11 +963,9 @@ namespace EvsaVia
 
 		private static string GenerateVideoUrl(string name, string id, string thumbnail)
 		{
-			string url = "<div style='position: relative ; width: 500px ;' onclick='window.external.notify(\"link|/" + name + "/" + id + "\")'>"
+			return "<div style='position: relative ; width: 500px ;' onclick='window.external.notify(\"link|/" + name + "/" + id + "\")'>"
 					 + "<img noclick='1' tmpsrc='" + thumbnail + "' width='100%' />"
 					 + "<img noclick='1' tmpsrc='/Assets/ShadowedPlayButton.png' style='position: absolute; top: 50%; left: 50%;margin-left:-57px;margin-top:-57px;width:114px;height:114px;'/></div>";
-
-			return url;
 		}
 
 		private static string GetAttachmentsPath(Item item)
@@ -1063,39 +1040,34 @@ namespace EvsaVia
 				return match.Value;
 
 			Attachment existingAttachment = null;
-			int i;
 
 			var src = string.Format("http://www.dailymotion.com/thumbnail/video/{0}", match.Groups["id"].Value);
 			lock (item)
 			{
+				for (var i = 0; i < item.Attachments.Count; i++)
 				{
-					for (i = 0; i < item.Attachments.Count; i++)
+					var att = item.Attachments[i];
+					if (StringComparer.OrdinalIgnoreCase.Compare(att.Link, src) == 0)
 					{
-						var att = item.Attachments[i];
-						if (StringComparer.OrdinalIgnoreCase.Compare(att.Link, src) == 0)
-						{
-							existingAttachment = att;
-							break;
-						}
+						existingAttachment = att;
+						break;
 					}
-					if (existingAttachment == null)
+				}
+				if (existingAttachment == null)
+				{
+					existingAttachment = new Attachment
 					{
-						existingAttachment = new Attachment
-						{
-							Link = src,
-							Type = AttachmentType.Youtube,
-							IsolatedStoragePath = Path.Combine(GetAttachmentsPath(item), "att" + item.Attachments.Count),
-							State = AttachmentDownloadState.ToDownload,
-							VideoId = match.Groups["id"].Value
-						};
-						item.Attachments.Add(existingAttachment);
-						i = item.Attachments.Count - 1;
-					}
+						Link = src,
+						Type = AttachmentType.Youtube,
+						IsolatedStoragePath = Path.Combine(GetAttachmentsPath(item), "att" + item.Attachments.Count),
+						State = AttachmentDownloadState.ToDownload,
+						VideoId = match.Groups["id"].Value
+					};
+					item.Attachments.Add(existingAttachment);
 				}
 			}
 
-			var url = GenerateVideoUrl("dailymotion", match.Groups["id"].Value, existingAttachment.HtmlPath);
-			return url;
+			return GenerateVideoUrl("dailymotion", match.Groups["id"].Value, existingAttachment.HtmlPath);
 		}
 
 		private static string ReplaceVimeo(Match match, Item item)
@@ -1105,34 +1077,30 @@ namespace EvsaVia
 				return match.Value;
 
 			Attachment existingAttachment = null;
-			int i;
 
 			var src = link.Value;
 			lock (item)
 			{
+				for (var i = 0; i < item.Attachments.Count; i++)
 				{
-					for (i = 0; i < item.Attachments.Count; i++)
+					var att = item.Attachments[i];
+					if (StringComparer.OrdinalIgnoreCase.Compare(att.Link, src) == 0)
 					{
-						var att = item.Attachments[i];
-						if (StringComparer.OrdinalIgnoreCase.Compare(att.Link, src) == 0)
-						{
-							existingAttachment = att;
-							break;
-						}
+						existingAttachment = att;
+						break;
 					}
-					if (existingAttachment == null)
+				}
+				if (existingAttachment == null)
+				{
+					existingAttachment = new Attachment
 					{
-						existingAttachment = new Attachment
-						{
-							Link = string.Format("http://www.dailymotion.com/thumbnail/video/{0}", match.Groups["id"].Value),
-							Type = AttachmentType.Youtube,
-							IsolatedStoragePath = Path.Combine(GetAttachmentsPath(item), "att" + item.Attachments.Count),
-							State = AttachmentDownloadState.ToDownload,
-							VideoId = match.Groups["id"].Value
-						};
-						item.Attachments.Add(existingAttachment);
-						i = item.Attachments.Count - 1;
-					}
+						Link = string.Format("http://www.dailymotion.com/thumbnail/video/{0}", match.Groups["id"].Value),
+						Type = AttachmentType.Youtube,
+						IsolatedStoragePath = Path.Combine(GetAttachmentsPath(item), "att" + item.Attachments.Count),
+						State = AttachmentDownloadState.ToDownload,
+						VideoId = match.Groups["id"].Value
+					};
+					item.Attachments.Add(existingAttachment);
 				}
 			}
 
@@ -1151,39 +1119,34 @@ namespace EvsaVia
 				return match.Value;
 
 			Attachment existingAttachment = null;
-			int i;
 
 			var src = string.Format("http://img.youtube.com/vi/{0}/0.jpg", match.Groups["id"].Value);
 			lock (item)
 			{
+				for (var i = 0; i < item.Attachments.Count; i++)
 				{
-					for (i = 0; i < item.Attachments.Count; i++)
+					var att = item.Attachments[i];
+					if (StringComparer.OrdinalIgnoreCase.Compare(att.Link, src) == 0)
 					{
-						var att = item.Attachments[i];
-						if (StringComparer.OrdinalIgnoreCase.Compare(att.Link, src) == 0)
-						{
-							existingAttachment = att;
-							break;
-						}
+						existingAttachment = att;
+						break;
 					}
-					if (existingAttachment == null)
+				}
+				if (existingAttachment == null)
+				{
+					existingAttachment = new Attachment
 					{
-						existingAttachment = new Attachment
-						{
-							Link = src,
-							Type = AttachmentType.Youtube,
-							IsolatedStoragePath = Path.Combine(GetAttachmentsPath(item), "att" + item.Attachments.Count),
-							State = AttachmentDownloadState.ToDownload,
-							VideoId = match.Groups["id"].Value
-						};
-						item.Attachments.Add(existingAttachment);
-						i = item.Attachments.Count - 1;
-					}
+						Link = src,
+						Type = AttachmentType.Youtube,
+						IsolatedStoragePath = Path.Combine(GetAttachmentsPath(item), "att" + item.Attachments.Count),
+						State = AttachmentDownloadState.ToDownload,
+						VideoId = match.Groups["id"].Value
+					};
+					item.Attachments.Add(existingAttachment);
 				}
 			}
 
-			var url = GenerateVideoUrl("youtube", match.Groups["id"].Value, existingAttachment.HtmlPath);
-			return url;
+			return GenerateVideoUrl("youtube", match.Groups["id"].Value, existingAttachment.HtmlPath);
 		}
 
 		#endregion Internal parse
