@@ -30,8 +30,7 @@ namespace EvsaVia
                 .OfType<Match>();
 
             // The first address of each width is kept.
-            var resultDictionnary = urls.GroupBy(a => int.Parse(a.Groups["width"].Value)).ToDictionary(a => a.Key, a => new Uri(a.First().Groups["url"].Value, UriKind.Absolute));
-            return resultDictionnary;
+            return urls.GroupBy(a => int.Parse(a.Groups["width"].Value)).ToDictionary(a => a.Key, a => new Uri(a.First().Groups["url"].Value, UriKind.Absolute));
         }
 
         /// <summary>

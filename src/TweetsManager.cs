@@ -151,8 +151,7 @@ namespace EvsaVia
 				using (IsolatedStorageFileStream file = store.OpenFile(tweetStoreName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
 					try {
 						TypeModel ser = TypeModel.Create();
-						var tweetStore = (TweetStore) ser.Deserialize(file, null, typeof (TweetStore));
-						return tweetStore;
+						return (TweetStore) ser.Deserialize(file, null, typeof (TweetStore));
 					} catch (Exception) {
 						return new TweetStore();
 					}

@@ -27,9 +27,6 @@ namespace EvsaVia
         /// </summary>
         public static Dictionary<int, Uri> DecryptHtml(string result)
         {
-            var uris = new List<Uri>();
-
-            var code = new Dictionary<int, Uri>();
             var streamMap = Regex.Match(result, "\"fmt_stream_map\".*?:.*?\"(?<content>.*?)\",");
             if (!streamMap.Success)
                 return null;
@@ -44,8 +41,7 @@ namespace EvsaVia
             }
 
             // ToDictionary throws if the same format code appears twice.
-            code = values.ToDictionary(a => Int32.Parse(a[0]), a => new Uri(a[1], UriKind.Absolute));
-            return code;
+            return values.ToDictionary(a => Int32.Parse(a[0]), a => new Uri(a[1], UriKind.Absolute));
         }
 
         /// <summary>

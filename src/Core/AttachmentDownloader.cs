@@ -207,9 +207,7 @@ namespace EvsaVia.Core
             try
             {
                 int copied;
-                byte[] buffData;
-
-                buffData = new byte[50000];
+                var buffData = new byte[50000];
 
                 while ((copied = await source.ReadAsync(buffData, 0, buffData.Length)) != 0)
                 {

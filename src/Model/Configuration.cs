@@ -289,9 +289,8 @@ namespace EvsaVia.Model
                 Deployment.Current.EntryPointAssembly +
                 ".resources.dll";
 
-            var result = Deployment.Current.Parts
+            return Deployment.Current.Parts
                 .Any(a => StringComparer.OrdinalIgnoreCase.Compare(a.Source, part) == 0);
-            return result;
         }
 
         /// <summary>
@@ -344,11 +343,6 @@ namespace EvsaVia.Model
             stream.Read(data, 0, data.Length);
             byte[] initdata = Core.CryptoHelper.Decrypt(Core.CryptoHelper.GetHashKey("CONFIG_HASH_KEY_PLACEHOLDER"), data);
             MemoryStream mem = new MemoryStream(initdata);
-            StreamReader read = new StreamReader(mem);
-            read.ReadToEnd();
-
-            // Rewind, because ReadToEnd above left the memory stream at its end.
-            mem.Position = 0L;
             return serializer.ReadObject(mem) as Configuration;
         }
     }

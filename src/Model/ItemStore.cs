@@ -30,10 +30,10 @@ namespace EvsaVia.Model
 	        set 
 	        {
 		        if(Items != null)
-                    (Items).CollectionChanged -= Items_CollectionChanged;
+                    Items.CollectionChanged -= Items_CollectionChanged;
                 items = value;
                 if (Items != null)
-                    (Items).CollectionChanged += Items_CollectionChanged;
+                    Items.CollectionChanged += Items_CollectionChanged;
 	        }
         }
 

@@ -180,10 +180,8 @@ namespace EvsaVia.Views
                 {
                     // The join keeps only items whose id is in ItemIds and yields one result per
                     // matching id; an id no longer in any store is dropped.
-                    var selected = ApplicationViewModel.Instance.RssStore.ItemStores.SelectMany(e => e.Items)
+                    return ApplicationViewModel.Instance.RssStore.ItemStores.SelectMany(e => e.Items)
                         .OrderByDescending(e => e.PubDate).Join(this.ItemIds, i => i.Id, id => id, (i, id) => i).ToArray();
-
-                    return selected;
                 }
                 else
                 {
@@ -620,11 +618,9 @@ namespace EvsaVia.Views
         
         private void DoSaveImage(String imageSrc)
         {
-            String path = imageSrc;
-
             try
             {
-                using (var fs = FeedManager.Store.OpenFile(path, FileMode.Open))
+                using (var fs = FeedManager.Store.OpenFile(imageSrc, FileMode.Open))
                 {
                     var buffer = new MemoryStream();
                     var bitmapImage = new BitmapImage();

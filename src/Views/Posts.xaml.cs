@@ -176,7 +176,6 @@ namespace EvsaVia.Views
 
         void TemplateClick_Event(object sender, DataEventArgs<System.Windows.DependencyObject> e)
         {
-            var d = e.Data;
         }
 
         private void SetPivotVisible()

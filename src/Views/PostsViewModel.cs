@@ -427,8 +427,7 @@ namespace EvsaVia.Views
                         // Posts are grouped by their elapsed-time label, which is computed just
                         // above, so posts with the same label share one group. Groups follow the
                         // order of the store's items, not PubDate order.
-                        var feedGroups = currentstore.Items.Select(i => new { i, p = new PostRow { Item1 = i } })
-                                .GroupBy(d => d.i.EllapsedTime, d => d.p)
+                        var feedGroups = currentstore.Items.GroupBy(i => i.EllapsedTime, i => new PostRow { Item1 = i })
                                 .Select(grp => new Grouping<string, PostRow>(grp.Key, grp.GetEnumerator())).ToObservableCollection();
 
                         this.ComputePostRowTypes(feedGroups.SelectMany(d => d).OrderByDescending(d => d.Item1.PubDate).ToArray());
@@ -493,8 +492,7 @@ namespace EvsaVia.Views
                 {
                     // Every rebuild makes new PostRow wrappers, so rows from an earlier list are
                     // never shared with the new one.
-                    var allGroups = source.Select(item => new { item, postRow = new PostRow { Item1 = item } })
-                                .GroupBy(d => d.item.EllapsedTime, d => d.postRow)
+                    var allGroups = source.GroupBy(item => item.EllapsedTime, item => new PostRow { Item1 = item })
                                 .Select(g => new Grouping<string, PostRow>(g.Key, g.GetEnumerator())).ToList();
 
                     this.ComputePostRowTypes(allGroups.SelectMany(d => d).OrderByDescending(d => d.Item1.PubDate));
@@ -505,8 +503,7 @@ namespace EvsaVia.Views
                 if (refreshUnread)
                 {
                     var unreadGroups = source.Where(item => !item.IsRead)
-                        .Select(item => new { item, postRow = new PostRow { Item1 = item } })
-                        .GroupBy(d => d.item.EllapsedTime, d => d.postRow)
+                        .GroupBy(item => item.EllapsedTime, item => new PostRow { Item1 = item })
                         .Select(g => new Grouping<string, PostRow>(g.Key, g.GetEnumerator())).ToList();
 
                     this.ComputePostRowTypes(unreadGroups.SelectMany(d => d).OrderByDescending(d => d.Item1.PubDate));
@@ -517,8 +514,7 @@ namespace EvsaVia.Views
                 if (refreshFavorites)
                 {
                     var favoriteGroups = source.Where(item => item.IsFavorite)
-                        .Select(item => new { item, postRow = new PostRow { Item1 = item } })
-                        .GroupBy(d => d.item.EllapsedTime, d => d.postRow)
+                        .GroupBy(item => item.EllapsedTime, item => new PostRow { Item1 = item })
                         .Select(g => new Grouping<string, PostRow>(g.Key, g.GetEnumerator())).ToList();
 
                     this.ComputePostRowTypes(favoriteGroups.SelectMany(d => d).OrderByDescending(d => d.Item1.PubDate));
