@@ -424,9 +424,9 @@ namespace EvsaVia
                 wr = new WeakReference(o);
                 Messenger.Default.Register<ErrorNotification>(this, a =>
                 {
-                    var o2 = wr.Target as ApplicationViewModel;
-                    if (o2 != null)
-                        o2.ErrorHandler.HandleError(a);
+                    var viewModel = wr.Target as ApplicationViewModel;
+                    if (viewModel != null)
+                        viewModel.ErrorHandler.HandleError(a);
                     else
                         Messenger.Default.Unregister(this);
                 });

@@ -9,18 +9,18 @@ namespace EvsaVia.Core
     {
         public static string Encrypt(byte[] key, string dataToEncrypt)
         {
-            var utfD1 = UTF8Encoding.UTF8.GetBytes(dataToEncrypt);
+            var data = UTF8Encoding.UTF8.GetBytes(dataToEncrypt);
 
-            return Convert.ToBase64String(Encrypt(key, utfD1));
+            return Convert.ToBase64String(Encrypt(key, data));
         }
 
-        public static byte[] Encrypt(byte[] key, byte[] utfD1)
+        public static byte[] Encrypt(byte[] key, byte[] data)
         {
             var aesm = new AesManaged { Key = key, IV = key};
             using (var ms = new MemoryStream())
             using (var cs = new CryptoStream(ms, aesm.CreateEncryptor(), CryptoStreamMode.Write))
             {
-                cs.Write(utfD1, 0, utfD1.Length);
+                cs.Write(data, 0, data.Length);
                 cs.FlushFinalBlock();
                 cs.Close();
                 return ms.ToArray();
@@ -33,8 +33,8 @@ namespace EvsaVia.Core
             // This can be whatever string you want as long as it doesn't change.
             var entropy = "salt passphrase Garlatro Rocks!";
             byte[] b = encoder.GetBytes(entropy);
-            var aes = new Rfc2898DeriveBytes(hashKey, b);
-            return aes.GetBytes(128 / 8);
+            var keyDerivation = new Rfc2898DeriveBytes(hashKey, b);
+            return keyDerivation.GetBytes(128 / 8);
         }
 
         internal static string Decrypt(byte[] key, string encryptedString)

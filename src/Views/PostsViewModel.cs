@@ -883,12 +883,12 @@ namespace EvsaVia.Views
                 Messenger.Default.Register<PostItemFavoritesNotification>(this,
                     _ =>
                     {
-                        var vml = this.wr.Target as PostsViewModel;
-                        if (vml != null)
+                        var viewModel = this.wr.Target as PostsViewModel;
+                        if (viewModel != null)
                         {
                             // Only the favourites list is rebuilt. Both counts are still refreshed
                             // inside RefreshItems.
-                            vml.RefreshItems(false, false, true);
+                            viewModel.RefreshItems(false, false, true);
                         }
                         else
                         {
@@ -911,12 +911,12 @@ namespace EvsaVia.Views
                 Messenger.Default.Register<ItemsRefreshedNotification>(this,
                     d =>
                     {
-                        var vml = this.wr.Target as PostsViewModel;
-                        if (vml != null)
+                        var viewModel = this.wr.Target as PostsViewModel;
+                        if (viewModel != null)
                         {
                             // New posts are merged in rather than rebuilt, so the current rows and
                             // scroll position stay in place.
-                            vml.NewItemsDownloaded(d.NewItems);
+                            viewModel.NewItemsDownloaded(d.NewItems);
                         }
                         else
                         {
@@ -939,12 +939,12 @@ namespace EvsaVia.Views
                 Messenger.Default.Register<PostItemReadNotification>(this,
                     _ =>
                     {
-                        var vml = this.wr.Target as PostsViewModel;
-                        if (vml != null)
+                        var viewModel = this.wr.Target as PostsViewModel;
+                        if (viewModel != null)
                         {
                             // A read change rebuilds only the unread list, and the counts are
                             // refreshed as well.
-                            vml.RefreshItems(false, true, false);
+                            viewModel.RefreshItems(false, true, false);
                         }
                         else
                         {
