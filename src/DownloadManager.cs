@@ -483,7 +483,7 @@ namespace EvsaVia
 						var storesToDelete =
 							(from store in ApplicationViewModel.Instance.RssStore.ItemStores
 							 where
-								 !Configuration.Instance.RssFeeds.Select(__ => __.Name).Contains(store.Name)
+								 !Configuration.Instance.RssFeeds.Select(feed => feed.Name).Contains(store.Name)
 							 select store).ToArray();
 
 						foreach (var storeToDelete in storesToDelete)

@@ -905,7 +905,7 @@ namespace EvsaVia
 
 		internal static string ReplaceImage(Match match, Item item)
 		{
-			var hrefgroup = match.Groups["srcvalue"];
+			var srcValueGroup = match.Groups["srcvalue"];
 			var src = match.Groups["src"];
 			if (!src.Success)
 				return match.Value;
@@ -925,11 +925,11 @@ namespace EvsaVia
 
 			lock (item)
 			{
-				var hrefvalue = hrefgroup.Value;
+				var srcValue = srcValueGroup.Value;
 				for (var i = 0; i < item.Attachments.Count; i++)
 				{
 					var att = item.Attachments[i];
-					if (StringComparer.OrdinalIgnoreCase.Compare(att.Link, hrefvalue) == 0)
+					if (StringComparer.OrdinalIgnoreCase.Compare(att.Link, srcValue) == 0)
 					{
 						existingAttachment = att;
 						break;
@@ -939,7 +939,7 @@ namespace EvsaVia
 				{
 					existingAttachment = new Attachment
 					{
-						Link = hrefvalue,
+						Link = srcValue,
 						Type = AttachmentType.Image,
 						IsolatedStoragePath = Path.Combine(GetAttachmentsPath(item), "att" + item.Attachments.Count),
 						State = AttachmentDownloadState.ToDownload,
